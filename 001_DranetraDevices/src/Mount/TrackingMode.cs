@@ -1,0 +1,14 @@
+namespace Dranetra.Devices.Mount
+{
+    /// <summary>
+    /// Tracking rate in use; None means tracking is off.
+    /// </summary>
+    public enum TrackingMode
+    {
+        None,
+
+        Sidereal,
+
+        NearEarth
+    }
+}

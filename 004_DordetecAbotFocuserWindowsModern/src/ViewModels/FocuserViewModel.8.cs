@@ -1,0 +1,32 @@
+using System;
+using System.Reactive.Linq;
+using Microsoft.Extensions.DependencyInjection;
+using PluginContracts;
+using Dordetec.Abot.Focuser.Windows.Modern.Infrastructure.Notifications;
+using Dordetec.Abot.Focuser.Windows.Modern.Managers;
+using ReactiveUI;
+
+namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
+{
+    public partial class FocuserViewModel : ReactiveObject, IDisposable
+    {
+        /// <summary>
+        /// The subscribe to focuser value changed.
+        /// </summary>
+        private void SubscribeToFocuserValueChanged(Settings settings)
+        {
+            // Wraps the ValueChanged event so that adding and removing the handler follows the
+            // subscription; each raise becomes one notification carrying its sender and EventArgs.
+            var eventObservable =
+                System.Reactive.Linq.Observable.FromEventPattern<EventArgs>(
+                    (h) => { FocuserForViewModel.ValueChanged += h; },
+                                            (h) => { FocuserForViewModel.ValueChanged -= h; });
+
+            // Throttle saves only after 4 quiet seconds, so a burst of changes gives one save.
+            // ObserveOnDispatcher runs the save on the dispatcher thread, since Throttle emits on
+            // a timer thread.
+            eventObservable.Throttle(TimeSpan.FromSeconds(4)).DistinctUntilChanged().ObserveOnDispatcher().Subscribe(
+                x => { SettingsManager.SaveConfig(settings, true, services.GetService<EventAggregator>()); });
+        }
+    }
+}

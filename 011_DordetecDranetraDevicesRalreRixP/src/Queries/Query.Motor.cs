@@ -1,0 +1,7 @@
+namespace Dordetec.Dranetra.Devices.RalreRix.Protocol.Queries
+{
+    public static partial class Query
+    {
+
+    }
+}

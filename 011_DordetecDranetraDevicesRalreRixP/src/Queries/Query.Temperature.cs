@@ -1,0 +1,6 @@
+namespace Dordetec.Dranetra.Devices.RalreRix.Protocol.Queries
+{
+    public static partial class Query
+    {
+    }
+}

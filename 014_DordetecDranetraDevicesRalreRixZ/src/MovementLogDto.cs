@@ -1,0 +1,56 @@
+using System;
+using System.Globalization;
+using Newtonsoft.Json;
+using System.Linq;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
+using Dranetra.Data;
+
+namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data
+{
+    public class MovementLogDto
+    {
+        private static readonly char[] movementColumnSeparators = new[] { ',' };
+        private const int movementColumnsCount = 9;
+
+        public DateTimeOffset ReferenceTime { get; }
+
+        public string[] Logs { get; }
+
+        [JsonConstructor]
+        public MovementLogDto(DateTimeOffset referenceTime, string[] logs)
+        {
+            this.ReferenceTime = referenceTime;
+            this.Logs = logs;
+        }
+
+        public static MovementLogDto FromLog(MovementLog log)
+        {
+            return new MovementLogDto(log.ReferenceTime, log.RawLogs.Select(l => l.RawLine).ToArray());
+        }
+
+        private static RawMovementLog Parse(string text)
+        {
+            var splitText = text.Split(movementColumnSeparators, StringSplitOptions.RemoveEmptyEntries);
+            if (splitText.Length != movementColumnsCount)
+                throw new Exception($"Expected {movementColumnsCount}, got {splitText.Length}. Actual line: {text}");
+            return new RawMovementLog(
+                time: uint.Parse(splitText[0], CultureInfo.InvariantCulture),
+                step: uint.Parse(splitText[1], CultureInfo.InvariantCulture),
+                targetStep: int.Parse(splitText[2], CultureInfo.InvariantCulture),
+                adjustment: int.Parse(splitText[3], CultureInfo.InvariantCulture),
+                stepInDirection: int.Parse(splitText[4], CultureInfo.InvariantCulture),
+                focusPosition: Temperature.FromCelsiusDegrees(double.Parse(splitText[5], CultureInfo.InvariantCulture)),
+                tempComp: Temperature.FromCelsiusDegrees(double.Parse(splitText[6], CultureInfo.InvariantCulture)),
+                pidOutput: Temperature.FromCelsiusDegrees(double.Parse(splitText[7], CultureInfo.InvariantCulture)),
+                source: MovementSources.ProtocolValueMap[splitText[8]],
+                rawLine: text
+            );
+        }
+            
+        public MovementLog ToLog()
+        {
+            var rows = Logs.Select(Parse).ToList();
+            return new MovementLog(ReferenceTime, rows);
+        }
+    }
+}
