@@ -181,7 +181,7 @@ namespace Dordetec.Abot.Focuser.Windows.ASCOM.ViewModels
         /// the new driver and written straight to the field, which skips the IsConnected setter and
         /// its connect and clear steps. A null value throws.
         /// </summary>
-        public IFocuserV3 Focuser { get => focuser; set { focuser?.Dispose(); this.RaiseAndSetIfChanged(ref focuser, value); this.RaiseAndSetIfChanged(ref isConnected, value.Connected); } }
+        public IFocuserV3 Focuser { get => focuser; set { focuser?.Dispose(); this.RaiseAndSetIfChanged(ref focuser, value); this.RaiseAndSetIfChanged(ref isConnected, value.Connected, nameof(IsConnected)); } }
         public int TargetPosition { get; set; }
         public void RefreshRegisterdFocusers()
         {

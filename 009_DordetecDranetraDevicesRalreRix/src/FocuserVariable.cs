@@ -14,7 +14,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix
     /// Mirrors one focuser setting locally; the subject starts at default(T) until the first
     /// refresh or set, so subscribers see that default first.
     /// </summary>
-    internal sealed class FocuserVariable<T> : IFocuserVariable<T>
+    internal sealed class FocuserVariable<T> : IFocuserVariable<T>, IVariable
     {
         private readonly BehaviorSubject<T> subject = new BehaviorSubject<T>(default(T));
         private readonly SteelDriveController controller;

@@ -306,10 +306,10 @@ namespace Dordetec.Dranetra.Devices.RalreRix
         private void AssertNormalCommandLegal(Command command)
         {
             var connectionState = connectionManager.ConnectionState;
-            // A stop is allowed while connecting and even in safe state, because the check returns
-            // before the safe-state test. Every other command needs a full connection and no safe
+            // A stop is allowed while connecting or disconnecting and even in safe state, because
+            // the check returns before the safe-state test. Every other command needs a full connection and no safe
             // state.
-            if ((command is StopCommand) && (connectionState == ConnectionState.Connected || connectionState == ConnectionState.Connecting))
+            if ((command is StopCommand) && (connectionState == ConnectionState.Connected || connectionState == ConnectionState.Connecting || connectionState == ConnectionState.Disconnecting))
             {
                 return;
             }
@@ -383,9 +383,13 @@ namespace Dordetec.Dranetra.Devices.RalreRix
         internal async Task<T> SendQueryAsync<T>(IQuery<T> query, CancellationToken token)
         {
             var reply = await communicator
-                .SendQueryAsync(query.Request, query.AggregationStrategy, token)
+                .QueryAsync<IReply>(query.BytesToSend, query.Parse, token)
                 .ConfigureAwait(false);
-            return query.Converter(reply);
+            if (reply is IValueReply<T> v)
+            {
+                return v.Value;
+            }
+            throw new Exception($"Unexpected reply: {reply}.");
         }
 
         #endregion
@@ -455,23 +459,9 @@ namespace Dordetec.Dranetra.Devices.RalreRix
 
         private async Task EnableCrcAsync(CancellationToken token)
         {
-            var reply = await communicator
-                .SendQueryAsync(
-                    Query.EnableCrc.Request,
-                    Query.EnableCrc.AggregationStrategy,
-                    token
-                    )
-                .ConfigureAwait(false);
-
-            if (reply.Type == ReplyType.Ok || reply.Type == ReplyType.Sum)
-            {
-                // The communicator has CRC disabled so it will respond with type OK.
-                return;
-            }
-            // Otherwise the device is told to use CRC, and after a delay the communicator switches
-            // to CRC framing as well.
-            await Task.Delay(config.AfterConnectDelay, token).ConfigureAwait(false);
-            await communicator.EnableCrcAsync(token).ConfigureAwait(false);
+            // Sent without a checksum, because the device may not check them yet. The parsing
+            // session accepts replies with and without one.
+            await SendQueryAsync(Query.GetEnableCrcQuery(addChecksum: false), token).ConfigureAwait(false);
         }
 
         private async Task DisconnectAsync(CancellationToken token)

@@ -10,7 +10,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
     using global::Dranetra.Data;
     using global::Dranetra.Devices;
 
-    using BaaderSteelDrive.Data;
+    using RalreRix.Data;
 
     using Data;
 
@@ -118,7 +118,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
                 [SampleName.Position] = ds => PositionSubject.OnNext(ds.AsLength()),
                 [SampleName.MotorSteps] = ds => MotorStepsSubject.OnNext(ds.As<int>()),
                 [SampleName.TargetPosition] = ds => TargetPositionSubject.OnNext(ds.AsLength()),
-                [SampleName.TargetMotorSteps] = ds => TargetMotorStepsSubject.OnNext(ds.As<int>()),
+                [SampleName.TargetMotorPosition] = ds => TargetMotorStepsSubject.OnNext(ds.As<int>()),
                 [SampleName.StepLength] = ds => StepLengthSubject.OnNext(ds.AsLength()),
                 [SampleName.Moving] = ds => MovingSubject.OnNext(ds.As<bool>()),
                 [SampleName.LimitSteps] = ds => LimitStepsSubject.OnNext(ds.As<int>()),
@@ -127,8 +127,8 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
                 [SampleName.SecondTemperatureSensor] = ds => SecondTemperatureSensorSubject.OnNext(ds.AsNullableTemperature()),
                 [SampleName.AverageTemperature] = ds => AverageTemperatureSubject.OnNext(ds.AsNullableTemperature()),
                 [SampleName.Notification] = ds => Notifications.OnNext(ds.As<string>()),
-                [SampleName.Heartbeat] = ds => Heartbeats.OnNext(ds.As<DateTimeOffset>()),
-                [SampleName.IsInSafeState] = ds => IsInSafeStateSequence.OnNext(ds.As<bool>()),
+                [SampleName.Heartbeats] = ds => Heartbeats.OnNext(ds.As<DateTimeOffset>()),
+                [SampleName.InSafeState] = ds => IsInSafeStateSequence.OnNext(ds.As<bool>()),
                 [SampleName.ConnectionState] = ds => ConnectionStateSequence.OnNext(ds.AsEnum<ConnectionState>()),
                 [SampleName.IlluminationLevel] = ds => IlluminationLevel.UpdateOnClient(ds.As<IlluminationLevel>()),
                 [SampleName.TemperatureCompensationSource] =
@@ -162,7 +162,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
                 [SampleName.AmbientSensor] = ds => AmbientSensor.UpdateOnClient(ds.AsEnum<TemperatureSensor>()),
                 [SampleName.AutoDewEnabled] = ds => AutoDewEnabled.UpdateOnClient(ds.As<bool>()),
                 [SampleName.PidDewOffset] = ds => PidDewOffset.UpdateOnClient(ds.AsTemperature()),
-                [SampleName.MovementLog] = ds =>
+                [SampleName.MovementLogs] = ds =>
                 {
                     // A movement log is the one payload converted to a domain object here, so a
                     // failed conversion is logged with the sample text before rethrowing; the
@@ -295,21 +295,21 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
         public Task MoveToAsync(Length position)
             => MQObject.SendCommandAwaitReplyAsync(
                 new ExecutingCommand(
-                    ExecutingCommandName.MoveToLength,
+                    ExecutingCommandName.MoveToPosition,
                     ControllerConfig.MoveTimeout,
                     position.Microns));
 
         public Task SetPositionAsync(Length position)
             => MQObject.SendCommandAwaitReplyAsync(
                 new ExecutingCommand(
-                    ExecutingCommandName.SetPositionLength,
+                    ExecutingCommandName.SetPosition,
                     ControllerConfig.VariableUpdateTimeout,
                     position.Microns));
 
         public Task SetPositionAsync(int steps)
             => MQObject.SendCommandAwaitReplyAsync(
                 new ExecutingCommand(
-                    ExecutingCommandName.SetPositionSteps,
+                    ExecutingCommandName.SetSteps,
                     ControllerConfig.VariableUpdateTimeout,
                     steps));
 
@@ -327,14 +327,14 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
         public Task AdjustPositionAsync(Length delta)
             => MQObject.SendCommandAwaitReplyAsync(
                 new ExecutingCommand(
-                    ExecutingCommandName.AdjustPositionLength,
+                    ExecutingCommandName.AdjustPositionByLength,
                     ControllerConfig.MoveTimeout,
                     delta.Microns));
 
         public Task AdjustPositionAsync(int delta)
             => MQObject.SendCommandAwaitReplyAsync(
                 new ExecutingCommand(
-                    ExecutingCommandName.AdjustPositionSteps,
+                    ExecutingCommandName.AdjustPositionBySteps,
                     ControllerConfig.MoveTimeout,
                     delta));
 
@@ -348,7 +348,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
         public Task SetLimitAsync(Length position)
             => MQObject.SendCommandAwaitReplyAsync(
                 new ExecutingCommand(
-                    ExecutingCommandName.SetLimitLength,
+                    ExecutingCommandName.SetLimitPosition,
                     ControllerConfig.VariableUpdateTimeout,
                     position.Microns));
 

@@ -20,10 +20,9 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
 		private static readonly ISerializer serializer = new JsonSerializer();
 		private readonly InterProcessConfig config;
 		private const string serviceName = "Dordetec.Dranetra.Devices.BaaderSteelDrive.ZeroMQ.Supervisor";
-		private readonly NetMQContext context;
 		private readonly DealerSocket dealerSocket;
 		private readonly SubscriberSocket subSocket;
-		private readonly Poller poller;
+		private readonly NetMQPoller poller;
 		private readonly string objectId;
 		private readonly ILogger logger;
 		private bool disposed;
@@ -37,20 +36,19 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
 			this.objectId = objectId;
 			this.logger = logger;
 			this.config = config;
-			context = NetMQContext.Create();
-			dealerSocket = context.CreateDealerSocket();
-			subSocket = context.CreateSubscriberSocket();
+			dealerSocket = new DealerSocket();
+			subSocket = new SubscriberSocket();
 			dealerSocket.ReceiveReady += CommandResultReceived;
 			subSocket.ReceiveReady += UpdateReceived;
 			var subUri = $"tcp://127.0.0.1:{config.ClientSideSubscriptionPort}";
 			var rpcUri = $"tcp://127.0.0.1:{config.RpcPort}";
-			poller = new Poller(dealerSocket, subSocket);
+			poller = new NetMQPoller { dealerSocket, subSocket };
 			dealerSocket.Connect(rpcUri);
 			subSocket.Connect(subUri);
 			// Subscription is a prefix match, and the trailing "/" keeps one device id from
 			// matching another id that starts with it.
 			subSocket.Subscribe(Encoding.UTF8.GetBytes(objectId + "/"));
-			poller.PollTillCancelledNonBlocking();
+			poller.RunAsync("ZeroMQObject", true);
 		}
 
 		public void BootUpServer()
@@ -208,14 +206,13 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
 			{
 				// Stop the poller first so that no handler runs on a socket while it is being
 				// disposed.
-				poller.CancelAndJoin();
+				poller.Stop();
 				poller.Dispose();
 				subSocket.Dispose();
 				lock (dealerLock)
 				{
 					dealerSocket.Dispose();
 				}
-				context.Dispose();
 				dataSamples.Dispose();
 			}
 			disposed = true;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Dordetec.Dranetra.Devices.ControlPatterns;
 using Dordetec.Dranetra.Devices.RalreRix.Data;
 using Dordetec.Dranetra.Devices.RalreRix.Mocking;
 using Dordetec.Dranetra.Devices.RalreRix.Protocol;
@@ -46,13 +47,13 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 				{ExecutingCommandName.Reset, _ => controller.ResetAsync()},
 				{ExecutingCommandName.MoveToSteps, steps => controller.MoveToAsync(Convert.ToInt32(steps))},
 				{ExecutingCommandName.MoveToPosition, position => controller.MoveToAsync(ToLength(position))},
-				{ExecutingCommandName.SetPositionToPosition, position => controller.SetPositionAsync(ToLength(position))},
-				{ExecutingCommandName.SetPositionToSteps, steps => controller.SetPositionAsync(Convert.ToInt32(steps))},
+				{ExecutingCommandName.SetPosition, position => controller.SetPositionAsync(ToLength(position))},
+				{ExecutingCommandName.SetSteps, steps => controller.SetPositionAsync(Convert.ToInt32(steps))},
 				{ExecutingCommandName.SetStepLength, length => controller.SetStepLengthAsync(ToLength(length))},
 				{ExecutingCommandName.AdjustPositionByLength, delta => controller.AdjustPositionAsync(ToLength(delta))},
 				{ExecutingCommandName.AdjustPositionBySteps, delta => controller.AdjustPositionAsync(Convert.ToInt32(delta))},
-				{ExecutingCommandName.SetLimitBySteps, limit => controller.SetLimitAsync(Convert.ToInt32(limit))},
-				{ExecutingCommandName.SetLimitByLength, limit => controller.SetLimitAsync(ToLength(limit))},
+				{ExecutingCommandName.SetLimitSteps, limit => controller.SetLimitAsync(Convert.ToInt32(limit))},
+				{ExecutingCommandName.SetLimitPosition, limit => controller.SetLimitAsync(ToLength(limit))},
 				{ExecutingCommandName.Zero, _ => controller.ZeroAsync()},
 				{ExecutingCommandName.Disconnect, _ => controller.DisconnectAsync()},
 				{ExecutingCommandName.ImportSettings, s => controller.ImportSettingsAsync((IReadOnlyDictionary<string, string>)s)}
@@ -149,10 +150,9 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 
 			controller = new SteelDriveController(controllerConfig, communicator, new Logger("Controller"));
 
-			using (var context = NetMQContext.Create())
-			using (var dealer = context.CreateDealerSocket())
-			using (var publisher = context.CreatePublisherSocket())
-			using (var poller = new Poller(dealer))
+			using (var dealer = new DealerSocket())
+			using (var publisher = new PublisherSocket())
+			using (var poller = new NetMQPoller { dealer })
 			{
 				try
 				{
@@ -168,7 +168,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 
 					// The poller runs on its own thread, so Start goes on to set up the samples
 					// and connect while requests are already being received.
-					poller.PollTillCancelledNonBlocking();
+					poller.RunAsync();
 					// All RPC replies go through this one subject and its single subscriber. This
 					// keeps sends off the command-handling paths, and a failed send is logged
 					// instead of being thrown back to the caller.
@@ -250,6 +250,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 					logger.Error($"CH failed: {e.GetFlatFullInfo("\n")}");
 				}
 			}
+			NetMQConfig.Cleanup(false);
 		}
 
 		private void OnDealerReceived(object sender, NetMQSocketEventArgs eventArgs)
@@ -341,7 +342,24 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 			// further requests, such as Stop. An unknown Name throws inside the task, not here.
 			_ = Task.Run(async () =>
 			{
-				await executingCommands[command.Name].Invoke(command.Input).ConfigureAwait(false);
+				CommandResult result;
+				try
+				{
+					var output = await executingCommands[command.Name].Invoke(command.Input).ConfigureAwait(false);
+					result = new SuccessResult(command.Id, output);
+				}
+				catch (OccurrenceException e) when (e.Occurrence is IOverriddenOccurrence overridden)
+				{
+					var previous = (overridden as IPreviousOverriddenOccurrence)?.Previous;
+					result = new OverriddenResult(command.Id, previous?.ToString(), overridden.Current?.ToString());
+				}
+				catch (Exception e)
+				{
+					logger.Error($"ExecutingCommand {command.Name} failed: {e.GetFlatFullInfo("\n")}");
+					result = new ErrorResult(command.Id, e.Message);
+				}
+
+				SendCommandResult(message, result);
 			});
 		}
 
@@ -364,21 +382,21 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 			// sequences, which publish only when their source emits.
 			var connectionStateRefreshPeriod = TimeSpan.FromSeconds(5);
 			return Observable.Merge(
-				controller.PositionSequence                     .Select(v => new DataSample(SampleName.PositionSequence, v)),
-				controller.MotorStepsSequence                   .Select(v => new DataSample(SampleName.MotorStepsSequence, v)),
-				controller.TargetMotorStepsSequence             .Select(v => new DataSample(SampleName.TargetMotorStepsSequence, v)),
-				controller.TargetPositionSequence               .Select(v => new DataSample(SampleName.TargetPositionSequence, v)),
-				controller.StepLengthSequence                   .Select(v => new DataSample(SampleName.StepLengthSequence, v)),
-				controller.MovingSequence                       .Select(v => new DataSample(SampleName.MovingSequence, v)),
-				controller.LimitStepsSequence                   .Select(v => new DataSample(SampleName.LimitStepsSequence, v)),
-				controller.LimitPositionSequence                .Select(v => new DataSample(SampleName.LimitPositionSequence, v)),
-				controller.FirstTemperatureSensorSequence       .Select(v => new DataSample(SampleName.FirstTemperatureSensorSequence, v)),
-				controller.SecondTemperatureSensorSequence      .Select(v => new DataSample(SampleName.SecondTemperatureSensorSequence, v)),
-				controller.AverageTemperatureSequence           .Select(v => new DataSample(SampleName.AverageTemperatureSequence, v)),
-				controller.Notifications                        .Select(v => new DataSample(SampleName.Notifications, v)),
+				controller.PositionSequence                     .Select(v => new DataSample(SampleName.Position, v)),
+				controller.MotorStepsSequence                   .Select(v => new DataSample(SampleName.MotorSteps, v)),
+				controller.TargetMotorStepsSequence             .Select(v => new DataSample(SampleName.TargetMotorPosition, v)),
+				controller.TargetPositionSequence               .Select(v => new DataSample(SampleName.TargetPosition, v)),
+				controller.StepLengthSequence                   .Select(v => new DataSample(SampleName.StepLength, v)),
+				controller.MovingSequence                       .Select(v => new DataSample(SampleName.Moving, v)),
+				controller.LimitStepsSequence                   .Select(v => new DataSample(SampleName.LimitSteps, v)),
+				controller.LimitPositionSequence                .Select(v => new DataSample(SampleName.LimitPosition, v)),
+				controller.FirstTemperatureSensorSequence       .Select(v => new DataSample(SampleName.FirstTemperatureSensor, v)),
+				controller.SecondTemperatureSensorSequence      .Select(v => new DataSample(SampleName.SecondTemperatureSensor, v)),
+				controller.AverageTemperatureSequence           .Select(v => new DataSample(SampleName.AverageTemperature, v)),
+				controller.Notifications                        .Select(v => new DataSample(SampleName.Notification, v)),
 				controller.Heartbeats                           .Select(v => new DataSample(SampleName.Heartbeats, v)),
-				controller.IsInSafeStateSequence                .Select(v => new DataSample(SampleName.IsInSafeStateSequence, v)),
-				controller.ConnectionStateSequence.Refresh(connectionStateRefreshPeriod).Select(v => new DataSample(SampleName.ConnectionStateSequence, v)),
+				controller.IsInSafeStateSequence                .Select(v => new DataSample(SampleName.InSafeState, v)),
+				controller.ConnectionStateSequence.Refresh(connectionStateRefreshPeriod).Select(v => new DataSample(SampleName.ConnectionState, v)),
 				controller.IlluminationLevel.ValueSequence      .Select(v => new DataSample(SampleName.IlluminationLevel, v)),
 				controller.TemperatureCompensationSource.ValueSequence       .Select(v => new DataSample(SampleName.TemperatureCompensationSource, v)),
 				controller.TemperatureCompensationEnabled.ValueSequence      .Select(v => new DataSample(SampleName.TemperatureCompensationEnabled, v)),
@@ -405,7 +423,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 				controller.AmbientSensor.ValueSequence          .Select(v => new DataSample(SampleName.AmbientSensor, v)),
 				controller.AutoDewEnabled.ValueSequence         .Select(v => new DataSample(SampleName.AutoDewEnabled, v)),
 				controller.PidDewOffset.ValueSequence           .Select(v => new DataSample(SampleName.PidDewOffset, v)),
-				controller.MovementLogsSequence                 .Select(v => new DataSample(SampleName.MovementLogsSequence, MovementLogDto.FromLog(v)))
+				controller.MovementLogsSequence                 .Select(v => new DataSample(SampleName.MovementLogs, MovementLogDto.FromLog(v)))
 				);
 		}
 	}

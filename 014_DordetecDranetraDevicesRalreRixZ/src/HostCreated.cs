@@ -13,7 +13,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data
         [DataMember]
         public string Error { get; }
 
-        public HostCreated(bool succeeded, string error)
+        public HostCreated(bool succeeded, string error = null)
             : base(Guid.Empty)
         {
             this.Succeeded = succeeded;

@@ -34,19 +34,26 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data
             if (splitText.Length != movementColumnsCount)
                 throw new Exception($"Expected {movementColumnsCount}, got {splitText.Length}. Actual line: {text}");
             return new RawMovementLog(
-                time: uint.Parse(splitText[0], CultureInfo.InvariantCulture),
-                step: uint.Parse(splitText[1], CultureInfo.InvariantCulture),
-                targetStep: int.Parse(splitText[2], CultureInfo.InvariantCulture),
-                adjustment: int.Parse(splitText[3], CultureInfo.InvariantCulture),
-                stepInDirection: int.Parse(splitText[4], CultureInfo.InvariantCulture),
-                focusPosition: Temperature.FromCelsiusDegrees(double.Parse(splitText[5], CultureInfo.InvariantCulture)),
-                tempComp: Temperature.FromCelsiusDegrees(double.Parse(splitText[6], CultureInfo.InvariantCulture)),
-                pidOutput: Temperature.FromCelsiusDegrees(double.Parse(splitText[7], CultureInfo.InvariantCulture)),
-                source: MovementSources.ProtocolValueMap[splitText[8]],
-                rawLine: text
+                uint.Parse(splitText[0], CultureInfo.InvariantCulture),
+                uint.Parse(splitText[1], CultureInfo.InvariantCulture),
+                int.Parse(splitText[2], CultureInfo.InvariantCulture),
+                int.Parse(splitText[3], CultureInfo.InvariantCulture),
+                int.Parse(splitText[4], CultureInfo.InvariantCulture),
+                ParseSensor(splitText[5]),
+                ParseSensor(splitText[6]),
+                ParseSensor(splitText[7]),
+                MovementSources.ProtocolValueMap[splitText[8]],
+                text
             );
         }
             
+        // The device writes -128 for a missing sensor.
+        private static Temperature? ParseSensor(string text)
+        {
+            var value = double.Parse(text, CultureInfo.InvariantCulture);
+            return value == -128.0 ? (Temperature?)null : Temperature.FromCelsiusDegrees(value);
+        }
+
         public MovementLog ToLog()
         {
             var rows = Logs.Select(Parse).ToList();

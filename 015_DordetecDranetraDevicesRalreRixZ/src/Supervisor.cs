@@ -32,7 +32,6 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
     {
         private static readonly ISerializer serializer = new JsonSerializer();
         private static readonly ILogger logger = new Logger("Supervisor");
-        private readonly NetMQContext context = NetMQContext.Create();
         private readonly Dictionary<string, HostInfo> hosts = new Dictionary<string, HostInfo>();
         private readonly object hostsMutex = new object();
         private readonly Subject<NetMQMessage> rpcSendingQueue = new Subject<NetMQMessage>();
@@ -43,7 +42,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
         private readonly SubscriberSocket eavesdropper;
         private readonly RouterSocket rpcRouter;
         private readonly CompositeDisposable subscriptions = new CompositeDisposable();
-        private readonly Poller poller;
+        private readonly NetMQPoller poller;
         private readonly Proxy proxy;
         private readonly ProcessUtils processUtils;
         private readonly InterProcessConfig interProcessConfig;
@@ -63,13 +62,13 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                 processUtils.KillAllHosts();
 
                 logger.Verbose("Creating 0MQ stack");
-                xpub = context.CreateXPublisherSocket();
+                xpub = new XPublisherSocket();
                 logger.Verbose("Created XPUB");
-                xsub = context.CreateXSubscriberSocket();
+                xsub = new XSubscriberSocket();
                 logger.Verbose("Created XSUB");
-                eavesdropper = context.CreateSubscriberSocket();
+                eavesdropper = new SubscriberSocket();
                 logger.Verbose("Created eavesdropper");
-                rpcRouter = context.CreateRouterSocket();
+                rpcRouter = new RouterSocket();
                 logger.Verbose("Created router");
                 // publishers will bind. subscribers will connect
 
@@ -91,10 +90,8 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                 eavesdropper.SubscribeToAnyTopic();
                 logger.Verbose("Eavesdropper subscribed to all topics");
 
-                poller = new Poller(xpub, xsub, eavesdropper, rpcRouter);
+                poller = new NetMQPoller { xpub, xsub, eavesdropper, rpcRouter };
                 logger.Verbose("Created poller with the sockets added");
-                poller.PollTillCancelledNonBlocking();
-                logger.Verbose("Poller polling");
 
                 rpcRouter.ReceiveReady += OnRpcRouterReceived;
                 eavesdropper.ReceiveReady += OnEavesdropperReceived;
@@ -104,6 +101,8 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                 proxy = new Proxy(xsub, xpub, poller: poller);
                 proxy.Start();
                 logger.Verbose("Proxy started");
+                poller.RunAsync();
+                logger.Verbose("Poller polling");
 
                 // Replies and forwarded calls are queued here rather than sent inline. This lets
                 // handlers that hold hostsMutex return without waiting on the socket.
@@ -198,7 +197,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
             lock (hostsMutex)
             {
                 var toRemove = hosts.Where(h => h.Value.State == HostState.Connecting &&
-                                                h.Value.ControllerHostConnectStarted - now >
+                                                now - h.Value.ControllerHostConnectStarted >
                                                 interProcessConfig.RegisterTimeout).ToList();
                 foreach (var kvp in toRemove)
                 {
@@ -417,6 +416,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                         // The heartbeat clock starts at spawn time, so the staleness check does
                         // not fire before the first sample arrives.
                         host.LastHeartbeat = DateTimeOffset.UtcNow;
+                        host.ControllerHostConnectStarted = DateTimeOffset.UtcNow;
                     }
                     else
                     {
@@ -501,7 +501,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                 // the disconnect within UnregisterTimeout.
                 host.ControllerHostDisconnectStarted = DateTimeOffset.UtcNow;
                 var executingCommand =
-                    new ExecutingCommand(ExecutingCommandName.disconnect, interProcessConfig.UnregisterTimeout);
+                    new ExecutingCommand(ExecutingCommandName.Disconnect, interProcessConfig.UnregisterTimeout);
                 host.DisconnectCommandId = executingCommand.Id;
 
                 // The message carries no client frame, so the host's reply reaches this supervisor
@@ -605,15 +605,13 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                 subscriptions.Dispose();
                 processUtils.KillAllHosts();
                 // The poller is stopped before the sockets it polls are disposed.
-                poller.CancelAndJoin();
+                poller.Stop();
                 poller.Dispose();
                 proxy.Stop();
                 eavesdropper.Dispose();
                 xpub.Dispose();
                 xsub.Dispose();
                 rpcRouter.Dispose();
-                // The context is disposed last, after every socket created from it.
-                context.Dispose();
                 logger.Info("Supervisor successfully disposed");
             }
             catch (Exception e)

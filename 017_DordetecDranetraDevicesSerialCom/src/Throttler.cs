@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive;
 using System.Reactive.Disposables;
-using Dordetec.Dranetra.Devices.ControlPatterns.Primitives;
 using Dordetec.Dranetra.Devices.SerialCommunication.Interfaces;
 using Dordetec.Logging.Interfaces;
 

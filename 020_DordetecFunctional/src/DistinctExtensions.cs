@@ -32,11 +32,11 @@ namespace Dordetec.Functional
 						// removed first.
 						var expiredValues = acc.Item1.DequeueWhile(t => item.Timestamp - t.Timestamp > retentionSpan);
 
-						// The queue state is only ever drained here; no item is enqueued.
+						var kept = expiredValues.Enqueue(item);
 						if (expiredValues.EnumerateWithoutOrder().Select(t => t.Value).Contains(item.Value, comparer))
-							return Tuple.Create(expiredValues, Option.Some(item.Value));
+							return Tuple.Create(kept, Option.Some(item.Value));
 
-						return Tuple.Create(expiredValues, Option<T>.None);
+						return Tuple.Create(kept, Option<T>.None);
 					},
 					false)
 				.Choose(t => t.Item2);

@@ -34,7 +34,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Protocol.Queries
             public static readonly VariableHandler<bool> AutoDewEnabledHandler = new VariableHandler<bool>("AUTO_DEW", FormatBool, Parsing.ParseBool);
 
             public static readonly VariableHandler<global::Dranetra.Data.Temperature> PidDewOffset = new VariableHandler<global::Dranetra.Data.Temperature>("PID_DEW_OFS", FormatTemperature, Parsing.ParseKnownTemperature);
-            private static Option<PwmLevel> ParsePwm(string input) => TryParseInt32(input).Map(i => new PwmLevel(i));
+            private static Option<PwmLevel> ParsePwm(string input) => input.TryParseInt32().Map(i => new PwmLevel(i));
         }
     }
 }

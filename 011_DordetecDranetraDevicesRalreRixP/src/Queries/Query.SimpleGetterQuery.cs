@@ -23,6 +23,6 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Protocol.Queries
         protected override string Message => $"GET {name}";
 
         protected override Option<TValue> TryParseResponse(string input) =>
-            TryMatchGroups(SimpleGetQuery, input, "name", "value").Bind(groups => groups.Item1 != name ? Option<TValue>.None : valueParser(groups.Item2));
+            SimpleGetQuery.TryMatchGroups(input, "name", "value").Bind(groups => groups.Item1 != name ? Option<TValue>.None : valueParser(groups.Item2));
     }
 }

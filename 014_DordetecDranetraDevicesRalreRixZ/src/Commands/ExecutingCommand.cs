@@ -18,7 +18,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data.Commands
         public ExecutingCommand(
             ExecutingCommandName name,
             TimeSpan timeout,
-            object input)
+            object input = null)
         {
             Name = name;
             Timeout = timeout;

@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data;
+using Dordetec.Logging.Interfaces;
+
+namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
+{
+    /// <summary>
+    /// Starts and kills host processes. The host is started from its own executable (apphost), so
+    /// its process name tells it apart from the supervisor and from other .NET processes.
+    /// </summary>
+    public class ProcessUtils
+    {
+        private readonly ILogger logger;
+        private readonly string hostPath;
+        private readonly string hostProcessName;
+
+        public ProcessUtils(ILogger logger, InterProcessConfig config)
+        {
+            this.logger = logger;
+            if (string.IsNullOrEmpty(config.HostExecutable))
+                throw new Exception("interProcessConfig hostExecutable is not set");
+            // A relative path is taken from the supervisor's own folder.
+            hostPath = Path.GetFullPath(config.HostExecutable, AppContext.BaseDirectory);
+            if (!File.Exists(hostPath) && File.Exists(hostPath + ".exe"))
+                hostPath += ".exe";
+            hostProcessName = Path.GetFileNameWithoutExtension(hostPath);
+        }
+
+        public Process CreateHostProcess(string hostId)
+        {
+            var startInfo = new ProcessStartInfo(hostPath)
+            {
+                UseShellExecute = false,
+                WorkingDirectory = Path.GetDirectoryName(hostPath),
+            };
+            startInfo.ArgumentList.Add(hostId);
+            var process = Process.Start(startInfo);
+            logger.Info($"Started host {hostId} from {hostPath} as process {process.Id}");
+            return process;
+        }
+
+        public void KillHost(HostInfo host)
+        {
+            var process = host.Process;
+            if (process == null) return;
+            Kill(process);
+        }
+
+        /// <summary>
+        /// Kills every process named like the host executable, except this process.
+        /// </summary>
+        public void KillAllHosts()
+        {
+            var ownId = Environment.ProcessId;
+            foreach (var process in Process.GetProcessesByName(hostProcessName))
+            {
+                if (process.Id != ownId)
+                    Kill(process);
+            }
+        }
+
+        private void Kill(Process process)
+        {
+            try
+            {
+                if (process.HasExited) return;
+                logger.Info($"Killing host process {process.Id}");
+                process.Kill();
+                process.WaitForExit(5000);
+            }
+            catch (Exception e)
+            {
+                logger.Warning($"Killing host process failed: {e.Message}");
+            }
+        }
+    }
+}

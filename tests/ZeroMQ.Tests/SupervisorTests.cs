@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using Dordetec.Dranetra.Devices.ControlPatterns;
+using Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data;
+using Dranetra.Data;
+using Dranetra.Devices;
+using Xunit;
+
+namespace ZeroMQ.Tests
+{
+    /// <summary>
+    /// End to end through the built Supervisor and Host processes and the 012 client.
+    /// </summary>
+    public class SupervisorTests
+    {
+        [Fact]
+        public async Task Client_drives_simulated_device_through_supervisor_and_host_lifecycle()
+        {
+            using (var run = new ProcessRun(23100))
+            {
+                var (mq, client) = run.Client("HOST_virtual1");
+                var position = ProcessRun.WaitFor(client.PositionSubject, p => p.Microns > 0);
+                var connected = ProcessRun.WaitFor(client.ConnectionStateSequence, s => s == ConnectionState.Connected);
+                var name = ProcessRun.WaitFor(client.Name.ValueSequence, n => n == "Mock");
+
+                // Register: the Supervisor starts the Host, which reports HostCreated, then samples flow.
+                await client.ConnectAsync();
+                var host = Assert.Single(ProcessRun.Hosts());
+                Assert.Equal(10000, (await position).Microns, 3);
+                await connected;
+                await name;
+
+                // Moves by steps and by length reach their targets.
+                await client.MoveToAsync(5200);
+                await ProcessRun.WaitFor(client.MotorStepsSubject, s => s == 5200, 5);
+                await client.MoveToAsync(Length.FromMicrons(10800));
+                await ProcessRun.WaitFor(client.PositionSubject, p => Math.Abs(p.Microns - 10800) < 0.001, 5);
+
+                // Stop answers, and the move it stopped answers Overridden.
+                var longMove = client.MoveToAsync(14000);
+                await ProcessRun.WaitFor(client.MovingSubject, m => m, 5);
+                await client.StopAsync();
+                var overridden = await Assert.ThrowsAsync<OccurrenceException>(() => longMove);
+                Assert.IsAssignableFrom<IOverriddenOccurrence>(overridden.Occurrence);
+
+                // Setters: a string and a struct value reach the device and come back as samples.
+                await client.Name.SetAsync("Renamed");
+                await ProcessRun.WaitFor(client.Name.ValueSequence, n => n == "Renamed", 10);
+                await client.PidTarget.SetAsync(Temperature.FromCelsiusDegrees(12.5));
+                await ProcessRun.WaitFor(client.PidTarget.ValueSequence, t => Math.Abs(t.CelsiusDegrees - 12.5) < 0.001, 10);
+
+                // Export returns the device's settings; import takes them back.
+                var settings = await client.ExportSettingsAsync();
+                Assert.Equal("Renamed", settings["NAME"]);
+                await client.ImportSettingsAsync(settings);
+
+                // A second client shares the running host.
+                var (mq2, client2) = run.Client("HOST_virtual1");
+                var sample2 = ProcessRun.WaitFor(mq2.DataSamples, s => true);
+                await client2.ConnectAsync();
+                await sample2;
+                Assert.Equal(host.Id, Assert.Single(ProcessRun.Hosts()).Id);
+
+                // A host killed from outside is restarted and serves the clients again.
+                host.Kill();
+                var restarted = await WaitUntil(() => ProcessRun.Hosts().FirstOrDefault(h => h.Id != host.Id), 30);
+                await ProcessRun.WaitFor(client.ConnectionStateSequence.Skip(1), s => s == ConnectionState.Connected, 20);
+                await WaitUntil(async () => { await client.MoveToAsync(5100); return true; }, 15);
+
+                // The last client's unregister stops the host; with no host the Supervisor ends.
+                await client2.DisconnectAsync();
+                Assert.False(restarted.HasExited);
+                await client.DisconnectAsync();
+                ProcessRun.AssertExits(restarted, 20);
+                ProcessRun.AssertExits(run.Supervisor, 20);
+                Assert.Equal(0, run.Supervisor.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void Supervisor_with_no_host_ends_itself()
+        {
+            using (var run = new ProcessRun(23110, new Dictionary<string, string> { ["supervisorTerminationDelay"] = "00:00:01" }))
+            {
+                ProcessRun.AssertExits(run.Supervisor, 15);
+                Assert.Equal(0, run.Supervisor.ExitCode);
+            }
+        }
+
+        [Fact]
+        public async Task Register_fails_when_the_host_never_reports_created()
+        {
+            // A "host" that exits at once: the connect timeout must fail the waiting Register.
+            var fakeHost = Path.Combine(Path.GetTempPath(), "zeromq-tests-fake-host");
+            File.WriteAllText(fakeHost, "#!/bin/sh\nexit 0\n");
+            File.SetUnixFileMode(fakeHost, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            var settings = new Dictionary<string, string> { ["registerTimeout"] = "00:00:02", ["hostExecutable"] = fakeHost };
+            using (var run = new ProcessRun(23120, settings))
+            {
+                var (_, client) = run.Client("HOST_virtual2", TimeSpan.FromSeconds(20));
+                var watch = Stopwatch.StartNew();
+                var e = await Assert.ThrowsAnyAsync<Exception>(() => client.ConnectAsync());
+                Assert.Contains("Connect timed out", e.Message);
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
+            }
+        }
+
+        [Fact]
+        public async Task Host_on_a_pty_drives_the_device_stand_in()
+        {
+            var dir = Directory.CreateTempSubdirectory("zeromq-tests-pty").FullName;
+            var deviceEnd = Path.Combine(dir, "device");
+            var hostEnd = Path.Combine(dir, "host");
+            using (var run = new ProcessRun(23130))
+            {
+                run.Start("socat", dir, $"pty,raw,echo=0,link={deviceEnd}", $"pty,raw,echo=0,link={hostEnd}");
+                await WaitUntil(() => File.Exists(deviceEnd) && File.Exists(hostEnd) ? (bool?)true : null, 5);
+                run.Start(Path.Combine(ProcessRun.DeviceDir, "FocuserDevice"), dir, deviceEnd);
+
+                // The host id holds '/': its samples must still count as heartbeats and reach the client.
+                var (_, client) = run.Client("HOST_" + hostEnd);
+                var name = ProcessRun.WaitFor(client.Name.ValueSequence, n => n == "Mock", 30);
+                await client.ConnectAsync();
+                await name;
+                await client.MoveToAsync(5300);
+                await ProcessRun.WaitFor(client.MotorStepsSubject, s => s == 5300, 10);
+            }
+
+            Directory.Delete(dir, true);
+        }
+
+        private static async Task<T> WaitUntil<T>(Func<T> probe, int seconds) where T : class
+            => await WaitUntil(() => Task.FromResult(probe()), seconds);
+
+        private static async Task<T> WaitUntil<T>(Func<Task<T>> probe, int seconds)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                try
+                {
+                    var result = await probe();
+                    if (result != null) return result;
+                }
+                catch (Exception) when (DateTime.UtcNow < deadline)
+                {
+                }
+
+                if (DateTime.UtcNow >= deadline) throw new TimeoutException($"not reached in {seconds} s");
+                await Task.Delay(250);
+            }
+        }
+    }
+}
