@@ -48,7 +48,7 @@ namespace ASCOM.SteelDriveII
             this.driverId = driverId;
             this.driverDescription = driverDescription;
 
-            string currentDir = new Uri(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase)).LocalPath;
+            string currentDir = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 
             LoadAssembly(currentDir, "Newtonsoft.Json.dll");
             LoadAssembly(currentDir, "NetMQ.dll");

@@ -105,6 +105,10 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
                     var settings = SettingsManager.GetConfig(configParam);
                     // A port given on the command line overrides the one in the file.
                     settings.Port = portParam;
+                    // Setting the view model's Settings below runs ConfigToDevice, which would
+                    // push a stored dump; the dump is held back so that run only picks the plugin.
+                    var dump = settings.VariablesDump;
+                    settings.VariablesDump = null;
 
 
 
@@ -112,6 +116,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
                     {
                         var viewModel = provider.GetService<FocuserViewModel>();
                         viewModel.Settings = settings;
+                        settings.VariablesDump = dump;
                         // Blocks startup until the transfer finishes, then exits before any window
                         // is shown.
                         viewModel.ConfigToDevice().Wait();
@@ -179,6 +184,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
                 StartWindow.Top = double.Parse(configuration.AppSettings.Settings["Top"].Value);
                 StartWindow.Width = double.Parse(configuration.AppSettings.Settings["Width"].Value);
                 StartWindow.Height = double.Parse(configuration.AppSettings.Settings["Height"].Value);
+                StartWindow.SkipWizard = e.Args.Contains(CliOptions.SkipWizard);
 
                 StartWindow.Show();
             }

@@ -12,7 +12,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
         /// Builds one settings-export stream that fires after any listed device setting changes and
         /// then stays quiet for limitingSpan.
         /// </summary>
-        public static IObservable<IReadOnlyDictionary<string, string>> GenerateAutoExportSequence(Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data.ISteelDriveController controller, TimeSpan limitingSpan)
+        public static IObservable<IReadOnlyDictionary<string, string>> GenerateAutoExportSequence(Dordetec.Dranetra.Devices.RalreRix.Data.ISteelDriveController controller, TimeSpan limitingSpan)
         {
             // A setting missing from this array never triggers an export on its own, so new
             // settings must be added here.
@@ -64,7 +64,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
             return source.DistinctUntilChanged().Select(_ => Unit.Default);
         }
 
-        private static IObservable<Unit> GetChange<T>(this Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data.IFocuserVariable<T> variable)
+        private static IObservable<Unit> GetChange<T>(this Dordetec.Dranetra.Devices.RalreRix.Data.IFocuserVariable<T> variable)
         {
             return variable.ValueSequence.GetChange();
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
-using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
-using FirstFloor.ModernUI.Windows.Navigation;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 using Dordetec.Abot.Focuser.Windows.Modern.Managers;
@@ -10,7 +8,7 @@ using Dordetec.Abot.Focuser.Windows.Modern.ViewModels;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern
 {
-    public partial class CompactWindow : ModernWindow, IViewFor<FocuserViewModel>, IActivatable
+    public partial class CompactWindow : ModernWindow, IViewFor<FocuserViewModel>, IActivatableView
     {
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register("ViewModel", typeof(FocuserViewModel), typeof(CompactWindow));
 

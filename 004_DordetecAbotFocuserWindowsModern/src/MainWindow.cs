@@ -42,6 +42,8 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
 			this.provider = provider;
 			InitializeComponent();
 			ViewModel = provider.GetService<FocuserViewModel>();
+			// The overlays of FullView and CompactView are laid over this window's content.
+			ViewModel.Content = this;
 
 			// Binding DataContext to ViewModel makes any later replacement of the view model reach
 			// the XAML bindings.

@@ -1,5 +1,5 @@
 using Dranetra.Data;
-using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

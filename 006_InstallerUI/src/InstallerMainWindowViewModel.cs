@@ -273,7 +273,8 @@ namespace InstallerUI
                   this.ExitEnabled = true;
                   this.ViewLogEnabled = false;
                   this.SendLogEnabled = false;
-                  // A run counts as installing the app only when detect found nothing. After the
+                  // A run counts as installing the app when detect found nothing (Modify and Repair
+                  // set it too, so they are not worded as a removal). After the
                   // apply, this flag chooses between the install and uninstall success pages and
                   // decides whether Launch is offered.
                   this.IsInstallingApp = !this.IsInstalled;
@@ -390,8 +391,9 @@ namespace InstallerUI
                   this.CancelEnabled = false;
                   this.BackEnabled = false;
                   // Any non-zero status counts as a failure. That includes success codes such as a
-                  // required restart.
-                  if (ea.Status != 0)
+                  // required restart. A cancel the user confirmed ends with ERROR_INSTALL_USEREXIT,
+                  // which leads to the cancellation page, not the error page.
+                  if (ea.Status != 0 && !this.HasBeenCancelled)
                   {
                       this.IsFailed = true;
                   }
@@ -438,6 +440,7 @@ namespace InstallerUI
               this.bootstrapper.Error += (_, ea) =>
               {
                   this.LogEvent(String.Format("Error: {0}", ea));
+                  this.installerError = ea;
                   this.ViewLogEnabled = true;
                   this.SendLogEnabled = true;
                   this.ExitEnabled = true;
@@ -538,8 +541,8 @@ namespace InstallerUI
           {
               this.IsInProgress = false;
               this.ShowingLicenses = false;
-              // installerError is never assigned in this class. The error page gets the log name
-              // and path so it can point at the combined log.
+              // installerError is the last engine error (null when none was reported). The error page
+              // gets the log name and path so it can point at the combined log.
               this.CurrentViewModel = new ErrorControlViewModel(this.bootstrapper, this.engine, this.installerError, this.installerLog, this.logPath);
           }
           private void LoadCancelControl()
@@ -1008,11 +1011,13 @@ namespace InstallerUI
 
           public void Repair()
           {
+              this.IsInstallingApp = true;
               engine.Plan(LaunchAction.Repair);
           }
 
           public void Modify()
           {
+              this.IsInstallingApp = true;
               engine.Plan(LaunchAction.Modify);
           }
 

@@ -50,6 +50,8 @@ namespace InstallerUI
             {
                 return true;
             });
+
+            InstallPathCommandValue = new DelegateCommand(EngineInstallPath, () => true);
         }
 
         private readonly Engine _engine;

@@ -1,4 +1,3 @@
-using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Practices.Prism.Mvvm;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Newtonsoft.Json;

@@ -91,6 +91,8 @@ namespace InstallerUI
                 return true;
             });
 
+            InstallPathCommandValue = new DelegateCommand(EngineInstallPath, () => true);
+
             NavigateToEulaCommandValue = new DelegateCommand(() =>
             {
                 NavigateToEula();

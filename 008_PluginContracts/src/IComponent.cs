@@ -1,4 +1,4 @@
-using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;

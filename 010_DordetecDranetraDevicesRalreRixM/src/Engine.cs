@@ -202,12 +202,13 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 		}
 
 		/// <summary>
-		/// Only the state changes; the active command is kept and keeps moving on the next Update.
+		/// The active command is dropped, so the drive stays where it is.
 		/// </summary>
 		public void Stop()
 		{
 			Update(DateTimeOffset.UtcNow);
 			State = State.WithState(InnerState.Stopped);
+			command = null;
 		}
 
 		public void MoveTo(Int32 target)

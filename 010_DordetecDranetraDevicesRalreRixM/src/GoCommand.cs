@@ -25,7 +25,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 				if (state.SoftPosition >= state.SoftLimit)
 					return (true, state.WithState(InnerState.Stopped), null);
 				else
-					return (false, state.WithState(InnerState.MovingForward), new Movement(state.SoftPosition, softTarget, MovementSource.Go));
+					return (false, state.WithState(InnerState.GoingUp), new Movement(state.SoftPosition, softTarget, MovementSource.Go));
 			}
 			else if (state.SoftPosition == softTarget)
 				return (true, state.WithState(InnerState.Stopped), null);
@@ -33,7 +33,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 			{
 				// Start is only reached here when the position differs from the target, so the
 				// direction is never ambiguous.
-				var s = softTarget > state.SoftPosition ? InnerState.MovingForward : InnerState.MovingBackward;
+				var s = softTarget > state.SoftPosition ? InnerState.GoingUp : InnerState.GoingDown;
 				return (false, state.WithState(s), new Movement(state.SoftPosition, softTarget, MovementSource.Go));
 			}
 		}
@@ -46,7 +46,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 		public override (bool finished, MockState state) Update(MockState state, DateTimeOffset time, TimeSpan elapsed)
 		{
 			var delta = GetMoveLength(elapsed);
-			if (state.State == InnerState.MovingBackward)
+			if (state.State == InnerState.GoingDown)
 			{
 				if (state.SoftPosition <= softTarget)
 					return (true, state.WithState(InnerState.Stopped));

@@ -154,6 +154,6 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 		public Task ConnectAsync(CancellationToken token) => Task.CompletedTask;
 		public Task DisconnectAsync(CancellationToken token) => Task.CompletedTask;
 
-		private static Option<Int32> TryParseInt(String text) => Parsing.TryParseInt32(text, NumberStyles.Integer, Engine.Culture);
+		private static Option<Int32> TryParseInt(String text) => Dordetec.Functional.Parsing.TryParseInt32(text, NumberStyles.Integer, Engine.Culture);
 	}
 }

@@ -26,7 +26,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
         /// <summary>
         /// Starts with zero offset, so soft and hard values match until an offset is set.
         /// </summary>
-        public static MockState GetInitial(MockConfig config) => new MockState(config.InitialPosition, 0, InnerState.Ready, config.InitialLimit);
+        public static MockState GetInitial(MockConfig config) => new MockState(config.InitialPosition, 0, InnerState.Stopped, config.InitialLimit);
 
         public MockState WithHardPosition(int hardPosition, InnerState? state = null)
             => new MockState(hardPosition, Offset, state ?? State, HardLimit);

@@ -22,10 +22,10 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 		public override (bool finished, MockState state, Movement? movement) Start(MockState state, DateTimeOffset time)
 		{
 			if (state.HardPosition == 0)
-				return (true, state.WithState(InnerState.Zeroing), new Movement(state.SoftPosition, state.SoftPosition, MovementSource.Zeroing));
+				return (true, state.WithState(InnerState.Zeroed), new Movement(state.SoftPosition, state.SoftPosition, MovementSource.Zeroing));
 			else
 			{
-				var s = state.HardPosition > 0 ? InnerState.MovingBackward : InnerState.MovingForward;
+				var s = state.HardPosition > 0 ? InnerState.GoingDown : InnerState.GoingUp;
 				return (false, state.WithState(s), new Movement(state.SoftPosition, state.GetSoft(0), MovementSource.Zeroing));
 			}
 		}
@@ -37,7 +37,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 		public override (bool finished, MockState state) Update(MockState state, DateTimeOffset time, TimeSpan elapsed)
 		{
 			if (state.HardPosition == 0)
-				return (true, state.WithState(InnerState.Zeroing));
+				return (true, state.WithState(InnerState.Zeroed));
 			else
 			{
 				var delta = GetMoveLength(elapsed);
@@ -47,15 +47,15 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 					// of 500, the result is 0 and the command finishes.
 					var newPosition = state.HardPosition - delta;
 					return newPosition <= 0
-						? (true, state.WithHardPosition(0, InnerState.Zeroing))
-						: (false, state.WithHardPosition(newPosition, InnerState.MovingBackward));
+						? (true, state.WithHardPosition(0, InnerState.Zeroed))
+						: (false, state.WithHardPosition(newPosition, InnerState.GoingDown));
 				}
 				else
 				{
 					var newPosition = state.HardPosition + delta;
 					return newPosition >= 0
-						? (true, state.WithHardPosition(0, InnerState.Zeroing))
-						: (false, state.WithHardPosition(newPosition, InnerState.MovingForward));
+						? (true, state.WithHardPosition(0, InnerState.Zeroed))
+						: (false, state.WithHardPosition(newPosition, InnerState.GoingUp));
 				}
 			}
 		}

@@ -1,5 +1,6 @@
 // Stand-in for Xceed.Wpf.Toolkit.Wizard: shows its WizardPages one at a time with Back, Next and Finish
-// buttons. Leaving a page raises its Leave event; Finish raises Leave on the last page and then Finish.
+// buttons. Leaving a page raises its Leave event; Finish raises Leave on the last page, then Finish, and then
+// closes the parent window with DialogResult true unless a Finish handler has already closed it.
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -59,6 +60,19 @@ namespace Xceed.Wpf.Toolkit
         {
             CurrentPage?.RaiseEvent(new RoutedEventArgs(WizardPage.LeaveEvent, CurrentPage));
             RaiseEvent(new RoutedEventArgs(FinishEvent, this));
+            var window = Window.GetWindow(this);
+            if (window != null && window.DialogResult != true && window.IsVisible)
+            {
+                try
+                {
+                    window.DialogResult = true;
+                }
+                catch (System.InvalidOperationException)
+                {
+                    // Not shown as a dialog.
+                    window.Close();
+                }
+            }
         }
 
         private static ControlTemplate BuildTemplate()

@@ -156,7 +156,9 @@ namespace Devices.Tests
                 while (read < 4) read += stream.Read(buffer, read, buffer.Length - read);
                 Assert.Equal("pong", Encoding.ASCII.GetString(buffer, 0, 4));
                 // 013's StreamCommunicator reads synchronously: a silent line must time out
-                Assert.Throws<TimeoutException>(() => stream.Read(buffer, 0, buffer.Length));
+                var silent = Task.Run(() => stream.Read(buffer, 0, buffer.Length));
+                Assert.Same(silent, await Task.WhenAny(silent, Task.Delay(Bound)));
+                await Assert.ThrowsAsync<TimeoutException>(() => silent);
 
                 await Assert.ThrowsAsync<InvalidOperationException>(() => provider.AcquireAsync(CancellationToken.None));
                 await Assert.ThrowsAsync<ArgumentException>(() => provider.ReleaseAsync(new MemoryStream(), CancellationToken.None));

@@ -6,7 +6,7 @@ namespace Dranetra.Data
     /// <summary>
     /// A length kept in microns; a negative value is a delta.
     /// </summary>
-    public struct Length : IEquatable< Length >, IComparable< Length >
+    public struct Length : IEquatable< Length >
     {
         private readonly double microns;
 
@@ -50,8 +50,6 @@ namespace Dranetra.Data
         public override bool Equals( object obj ) => obj is Length other && Equals( other );
 
         public override int GetHashCode() => microns.GetHashCode();
-
-        public int CompareTo( Length other ) => microns.CompareTo( other.microns );
 
         public override string ToString() => microns.ToString( "0.###", CultureInfo.CurrentCulture ) + " µm";
     }

@@ -21,17 +21,14 @@ using Microsoft.Extensions.DependencyInjection;
 using PluginContracts;
 using ReactiveUI;
 using Dordetec.Abot.Focuser.Windows.Modern.Managers;
-using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
 using Newtonsoft.Json;
 using System.Reactive.Disposables;
 using System.Windows.Threading;
-using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.ViewModels;
 using OxyPlot.Series;
-using Dordetec.Dranetra.ViewModels;
 using OxyPlot;
 using Xceed.Wpf.Toolkit;
 using global::Dranetra.Devices;
-using global::Dranetra.ValueTypes;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 {
@@ -107,8 +104,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             // Unlike the other change commands, the factor command has no guard and can run while
             // disconnected; the device call then decides the outcome.
             ChangeTemperatureCompensationFactor = ReactiveCommand.Create(() => { });
-            // The delta must be greater than zero; it is cast to int when sent, so 0.5 passes this
-            // check but is sent as 0.
+            // The delta must be greater than zero.
             ChangeTemperatureCompensationDelta = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.UserTemperatureCompensationDelta).Select(x => x > 0));
             ChangeIlluminationLevel = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.UserIlluminationLevel).Select(x => x >= 0 && x <= 100));
             ToggleUseEndstop = ReactiveCommand.Create(() => { }, stateChange);
@@ -148,13 +144,9 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ConnectAsync(), nameof(Connect));
-                        // On connect, a variables dump in the settings is imported right after the
-                        // connection, before the states are refreshed.
-                        if (Settings.VariablesDump is IReadOnlyDictionary<string, string> settingsDump)
-                        {
-                            await ExecuteFocuserCommandAsync((f) => f.ImportSettingsAsync(settingsDump), nameof(Connect));
-                        }
+                        // PerformConnect binds the streams, imports a variables dump in the
+                        // settings and starts the snapshot and movement log.
+                        await PerformConnect();
                     }
                     catch (Exception e)
                     {
@@ -170,7 +162,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.DisconnectAsync(), nameof(Disconnect));
+                        await PerformDisconnect();
                     }
                     catch (Exception e)
                     {
@@ -198,7 +190,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.MoveToAsync(Position), nameof(MoveTo));
+                        await PerformResetMoveToZero();
                     }
                     catch (Exception e)
                     {
@@ -210,8 +202,8 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 }),
                 StepUp.ObserveOnDispatcher().Subscribe(async _ =>
                 {
-                    // MakingStep keeps a second StepUp or StepDown from starting its own loop
-                    // while one is running; the later command returns at once.
+                    // MakingStep keeps a second StepUp or StepDown from starting while one step
+                    // is running; the later command returns at once.
                     if (MakingStep)
                     {
                         return;
@@ -222,40 +214,21 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                         // When the up/down keys are flipped, StepUp sends StepDirection.Up;
                         // otherwise it sends Down.
                         var dir = Settings.IsUpDownKeysFlipped() ? StepDirection.Up : StepDirection.Down;
-                        await ExecuteFocuserCommandAsync((f) => f.BeginMakingStepsAsync(dir), nameof(StepUp));
-                        // The first repeat waits longer than the later ones, so a short press
-                        // makes one step and only a held command keeps stepping.
-                        await Task.Delay(Settings.InitialDelayBeforeHoopStepsForNonIdleStateInMillis());
-                        // This loop has no exit condition; it ends only when a device call or the
-                        // delay throws, and control then drops into the end-of-steps block below.
-                        while (true)
-                        {
-                            await ExecuteFocuserCommandAsync((f) => f.BeginMakingStepsAsync(dir), nameof(StepUp));
-                            await Task.Delay(Settings.DelayBeforeHoopStepsInMillis());
-                        }
+                        // One step of SingleSteps per run; the view's repeat button runs the
+                        // command again while it is held, and the pause paces the steps.
+                        await ExecuteFocuserCommandAsync((f) => f.AdjustPositionAsync(dir == StepDirection.Up ? SingleSteps : -SingleSteps), nameof(StepUp));
+                        await Task.Delay(Settings.DelayBeforeHoopStepsInMillis());
                     }
                     catch
                     {
 
                     };
-                    // End-of-steps is sent even after the loop above failed, so the device is told
-                    // to stop stepping before MakingStep is cleared.
-                    try
-                    {
-                        await ExecuteFocuserCommandAsync((f) => f.EndMakingStepsAsync(), nameof(StepUp));
-                    }
-                    catch
-                    {
-
-                    };
-                    // MakingStep is cleared only after the end-of-steps attempt, whether or not
-                    // that attempt succeeded.
                     MakingStep = false;
                     await TryUpdateStates();
                 }),
                 StepDown.ObserveOnDispatcher().Subscribe(async _ =>
                 {
-                    // Shares the MakingStep guard with StepUp, so only one stepping loop of either
+                    // Shares the MakingStep guard with StepUp, so only one step of either
                     // direction runs at a time.
                     if (MakingStep)
                     {
@@ -267,25 +240,10 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                         // StepDown uses the mirror mapping of StepUp: flipped keys give Down,
                         // otherwise Up.
                         var dir = Settings.IsUpDownKeysFlipped() ? StepDirection.Down : StepDirection.Up;
-                        await ExecuteFocuserCommandAsync((f) => f.BeginMakingStepsAsync(dir), nameof(StepUp));
-                        await Task.Delay(Settings.InitialDelayBeforeHoopStepsForNonIdleStateInMillis());
-                        while (true)
-                        {
-                            await ExecuteFocuserCommandAsync((f) => f.BeginMakingStepsAsync(dir), nameof(StepUp));
-                            await Task.Delay(Settings.DelayBeforeHoopStepsInMillis());
-                        }
+                        await ExecuteFocuserCommandAsync((f) => f.AdjustPositionAsync(dir == StepDirection.Up ? SingleSteps : -SingleSteps), nameof(StepUp));
+                        await Task.Delay(Settings.DelayBeforeHoopStepsInMillis());
                     }
                     catch
-                    {
-
-                    };
-                    // As in StepUp, end-of-steps is sent even when the loop failed, and any error
-                    // from it is swallowed.
-                    try
-                    {
-                        await ExecuteFocuserCommandAsync((f) => f.EndMakingStepsAsync(), nameof(StepUp));
-                    }
-                    catch 
                     {
 
                     };
@@ -296,7 +254,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.HaltAsync(), nameof(Stop));
+                        await PerformStopAsync();
                     }
                     catch
                     {
@@ -381,7 +339,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.SetPositionUnitsToStepsAsync(), nameof(ChangeToSteps));
+                        IsMillimeteters = false;
                         // Here the refresh happens only on success, inside the try; ChangeToMM
                         // refreshes after the catch as well.
                         await TryUpdateStates();
@@ -397,7 +355,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.SetPositionUnitsToMilimetersAsync(), nameof(ChangeToMM));
+                        IsMillimeteters = true;
                     }
                     catch (Exception e)
                     {
@@ -437,7 +395,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.SetHoldingCurrentAsync(UserHoldCurrent), nameof(ChangeHoldCurrent));
+                        await PerformSetHoldCurrentAsync();
                     }
                     catch 
                     {
@@ -449,7 +407,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.SetMovingCurrentAsync(UserMoveCurrent), nameof(ChangeMoveCurrent));
+                        await PerformSetMoveCurrentAsync();
                     }
                     catch 
                     {
@@ -462,7 +420,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.SetMicrosteppingAsync(SelectedMicroStepping.Step), nameof(ChangeMicrostepping));
+                        await PerformSetMicrosteppingAsync();
                     }
                     catch 
                     {
@@ -474,7 +432,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangePidStateAsync(PidEnabled), nameof(TogglePid));
+                        await PerformToggleDivergedPidAsync();
                     }
                     catch 
                     {
@@ -486,7 +444,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangePidSourceSensorAsync(PidSource), nameof(ChangePidSource));
+                        await PerformTogglePIDSource();
                     }
                     catch (Exception e)
                     {
@@ -500,7 +458,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangePidTargetSensorAsync(PidTarget), nameof(ChangePidTarget));
+                        OnOkCommandChangeUserPidTarget();
                     }
                     catch 
                     {
@@ -512,7 +470,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.SetPulseWidthModulationAsync(UserPwm), nameof(ChangePwm));
+                        OnOkCommandChangeUserPwm();
                     }
                     catch (Exception e)
                     {
@@ -526,7 +484,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeTemperatureCompensationSourceSensorAsync(TemperatureCompSource), nameof(ChangeTemperatureCompensationSource));
+                        OnOkCommandChangeUserTemperatureCompensationSource();
                     }
                     catch 
                     {
@@ -539,7 +497,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ToggleTemperatureCompensationEnabledAsync(), nameof(ToggleTemperatureCompensationEnabled));
+                        OnOkCommandToggleTemperatureCompensationEnabled();
                     }
                     catch 
                     {
@@ -551,7 +509,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.EnableTemperatureCompensationAsync(), nameof(EnableTemperatureCompensation));
+                        OnOkCommandEnableTemperatureCompensationEnabled();
                     }
                     catch 
                     {
@@ -563,7 +521,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.DisableTemperatureCompensationAsync(), nameof(DisableTemperatureCompensation));
+                        OnOkCommandDisableTemperatureCompensationEnabled();
                     }
                     catch 
                     {
@@ -576,7 +534,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ToggleTemperatureCompensationPausedAsync(), nameof(ToggleTemperatureCompensationPaused));
+                        OnOkCommandToggleTemperatureCompensationPaused();
                     }
                     catch 
                     {
@@ -588,7 +546,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.PauseTemperatureCompensationAsync(), nameof(PauseTemperatureCompensation));
+                        OnOkCommandEnableTemperatureCompensationPaused();
                     }
                     catch 
                     {
@@ -600,7 +558,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.UnpauseTemperatureCompensationAsync(), nameof(UnpauseTemperatureCompensation));
+                        OnOkCommandDisableTemperatureCompensationPaused();
                     }
                     catch 
                     {
@@ -613,9 +571,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        // The delta, factor and dewing offset are truncated to int before sending,
-                        // so fractions are lost.
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeTemperatureCompensationDeltaAsync((int)UserTemperatureCompensationDelta), nameof(ChangeTemperatureCompensationDelta));
+                        await ExecuteFocuserCommandAsync((f) => f.TemperatureCompensationDelta.SetAsync(new global::Dranetra.Data.Temperature(UserTemperatureCompensationDelta)), nameof(ChangeTemperatureCompensationDelta));
                     }
                     catch 
                     {
@@ -627,7 +583,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeTemperatureCompensationFactorAsync((int)UserTemperatureCompensationFactor), nameof(ChangeTemperatureCompensationFactor));
+                        await ExecuteFocuserCommandAsync((f) => f.TemperatureCompensationFactor.SetAsync(UserTemperatureCompensationFactor), nameof(ChangeTemperatureCompensationFactor));
                     }
                     catch 
                     {
@@ -641,7 +597,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     {
                         // TotalSeconds is truncated, so periods under one second are sent as 0,
                         // even though the guard accepted them.
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeTemperatureCompensationPeriodAsync((int)UserTemperatureCompensationPeriod.TotalSeconds), nameof(ChangeTemperatureCompensationPeriod));
+                        await ExecuteFocuserCommandAsync((f) => f.TemperatureCompensationPeriod.SetAsync(TimeSpan.FromSeconds((int)UserTemperatureCompensationPeriod.TotalSeconds)), nameof(ChangeTemperatureCompensationPeriod));
                     }
                     catch 
                     {
@@ -653,9 +609,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        // The ambient sensor command sends the temperature-compensation source,
-                        // the same value as ChangeTemperatureCompensationSource.
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeTemperatureCompensationSourceSensorAsync(TemperatureCompSource), nameof(ChangeAmbientSensor));
+                        OnOkCommandChangeUserAmbientSensor();
                     }
                     catch 
                     {
@@ -667,7 +621,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ToggleAutoDewEnabledAsync(), nameof(ToggleAutoDewEnabled));
+                        OnOkCommandChangeUserAutoDew();
                     }
                     catch 
                     {
@@ -679,7 +633,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangePidDewingOffsetAsync((int)UserPidDewingOffset), nameof(ChangePidDewOffset));
+                        await ExecuteFocuserCommandAsync((f) => f.PidDewOffset.SetAsync(new global::Dranetra.Data.Temperature(UserPidDewOffset)), nameof(ChangePidDewOffset));
                     }
                     catch 
                     {
@@ -691,7 +645,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.SetIlluminationLevelAsync(UserIlluminationLevel), nameof(ChangeIlluminationLevel));
+                        await ExecuteFocuserCommandAsync((f) => f.IlluminationLevel.SetAsync(new IlluminationLevel(UserIlluminationLevel)), nameof(ChangeIlluminationLevel));
                     }
                     catch 
                     {
@@ -704,7 +658,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeEndstopUsageAsync(UseEndstop), nameof(ToggleUseEndstop));
+                        await ExecuteFocuserCommandAsync((f) => f.UseEndstop.SetAsync(UseEndstop), nameof(ToggleUseEndstop));
                     }
                     catch (Exception e)
                     {
@@ -718,7 +672,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.PerformZeroingAsync(), nameof(PerformZeroing));
+                        await ExecuteFocuserCommandAsync((f) => f.ZeroAsync(), nameof(PerformZeroing));
                     }
                     catch (Exception e)
                     {
@@ -733,7 +687,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeSingleStepsWidthAsync(UserSingleSteps), nameof(ChangeSingleSteps));
+                        await ExecuteFocuserCommandAsync((f) => f.SingleSteps.SetAsync(UserSingleSteps), nameof(ChangeSingleSteps));
                     }
                     catch (Exception e)
                     {
@@ -747,7 +701,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeJogStepsWidthAsync(UserJogSteps), nameof(ChangeSingleSteps));
+                        await ExecuteFocuserCommandAsync((f) => f.JogSteps.SetAsync(UserJogSteps), nameof(ChangeSingleSteps));
                     }
                     catch (Exception e)
                     {
@@ -762,26 +716,19 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeFocusAsync(UpdateFocus), nameof(ChangeUpDownKeysFlipped));
+                        await ExecuteFocuserCommandAsync((f) => f.Focus.SetAsync(UserFocus), nameof(ChangeUpDownKeysFlipped));
                     }
                     catch 
                     {
 
                     };
-                    // After a focus change the state is refreshed once a second; this loop has no
-                    // exit condition, so each ChangeFocus run adds a polling loop that runs while
-                    // the view model lives.
-                    while (true)
-                    {
-                        await Task.Delay(1000);
-                        await TryUpdateStates();
-                    }
+                    await TryUpdateStates();
                 }),
                 ChangeUpDownKeysFlipped.ObserveOnDispatcher().Subscribe(async _ =>
                 {
                     try
                     {
-                        await ExecuteFocuserCommandAsync((f) => f.ChangeUpDownKeysFlippedAsync(UserUpDownKeysFlipped), nameof(ChangeUpDownKeysFlipped));
+                        await ExecuteFocuserCommandAsync((f) => f.UpDownKeysFlipped.SetAsync(UserUpDownKeysFlipped), nameof(ChangeUpDownKeysFlipped));
                     }
                     catch 
                     {
@@ -793,7 +740,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                  {
                      try
                      {
-                         await ExecuteFocuserCommandAsync((f) => f.ResetToFactoryDefaultAsync(), nameof(Reset));
+                         await ExecuteFocuserCommandAsync((f) => f.ResetAsync(), nameof(Reset));
                      }
 
                      catch (Exception e)
@@ -810,7 +757,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                      {
                          // Export asks the device for its settings before showing the save dialog,
                          // so a failed read means no dialog appears.
-                         var result = await ExecuteFocuserCommandAsync((f) => f.ExportSettingsAsync());
+                         var result = await ExecuteFocuserCommandAsync((f) => f.ExportSettingsAsync(), nameof(Export));
                          var json = JsonConvert.SerializeObject(result, Formatting.Indented);
                          var filter = "Steel Drive Settings|*.sdis";
                          var dialog = new Microsoft.Win32.SaveFileDialog();
@@ -859,7 +806,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                              // Null values become empty strings, so the import gets no null
                              // values. A file whose JSON is null gives a null result and throws
                              // here, and the catch reports it.
-                             var nonNull = result.Select(kvp => new KeyValuePair<string, string>(kvp.Key, kvp.Value ?? string.Empty)).ToArray();
+                             var nonNull = result.ToDictionary(kvp => kvp.Key, kvp => kvp.Value ?? string.Empty);
 
                              await ExecuteFocuserCommandAsync((f) => f.ImportSettingsAsync(nonNull), nameof(ChangeUpDownKeysFlipped));
                          }

@@ -1,7 +1,6 @@
 using PluginContracts;
 using Dordetec.Abot.Focuser.Windows.Modern.Managers;
 using Dordetec.Dranetra.Devices.RalreRix.Data;
-using Dordetec.Dranetra.Devices.ControlPatterns.Focusers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,10 +44,10 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             selected.Plugin.Configure(Settings);
 
             // Connect focuser
-            await ExecuteFocuserCommandAsync(f => f.ConnectAsync(), "Connect", idle: false).ConfigureAwait(false);
+            await ExecuteFocuserCommandAsync(f => f.ConnectAsync(), "Connect", swallows: false).ConfigureAwait(false);
 
             // Save preferences
-            var dump = await ExecuteFocuserCommandAsync(f => f.ExportSettingsAsync(), "Connect", idle: false).ConfigureAwait(false);
+            var dump = await ExecuteFocuserCommandAsync(f => f.ExportSettingsAsync(), "Connect", swallows: false).ConfigureAwait(false);
             // A null export leaves the previously stored VariablesDump and the saved config file
             // unchanged.
             if (dump != null)
@@ -59,7 +58,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             }
 
             // Disconnect focuser
-            await ExecuteFocuserCommandAsync(f => f.DisconnectAsync(), "Disconnect", idle: true).ConfigureAwait(false);
+            await ExecuteFocuserCommandAsync(f => f.DisconnectAsync(), "Disconnect", swallows: true).ConfigureAwait(false);
         }
 
         #endregion
@@ -96,12 +95,12 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 
                 // Establish connection
                 dataStreamDisposable = BindToFocuserChanges();
-                await ExecuteFocuserCommandAsync(f => f.ConnectAsync(), "Connect", idle: false);
+                await ExecuteFocuserCommandAsync(f => f.ConnectAsync(), "Connect", swallows: false);
                 // On a first run there is no stored dump, so the device keeps its own settings.
                 // After a DeviceToConfig, the saved dump is pushed back on each connect.
                 if (Settings.VariablesDump != null)
                 {
-                    await ExecuteFocuserCommandAsync(f => f.ImportSettingsAsync(Settings.VariablesDump), "Connect", idle: false);
+                    await ExecuteFocuserCommandAsync(f => f.ImportSettingsAsync(Settings.VariablesDump), "Connect", swallows: false);
                 }
 
                 // Snapshot binding starts only after any import, so the first snapshot already
@@ -131,7 +130,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 if (!Settings.InitialOverridePerformed)
                 {
                     await ExecuteFocuserCommandAsync(f => f.SetLimitAsync(selected.Plugin.DefaultStepLimit),
-                        $"Performing initial override to {selected.Plugin.DefaultStepLimit} steps", idle: false);
+                        $"Performing initial override to {selected.Plugin.DefaultStepLimit} steps", swallows: false);
                     // Only the in-memory flag changes here; this method does not save Settings.
                     // Whether the flag persists depends on a later save.
                     Settings.InitialOverridePerformed = true;

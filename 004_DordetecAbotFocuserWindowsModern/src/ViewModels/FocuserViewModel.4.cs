@@ -10,18 +10,14 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
     using System.Reactive.Linq;
     using System.Threading.Tasks;
     using System.Windows;
-    using Dranetra.Data;
-    using Dranetra.Devices;
-    using EventContracts;
+    using global::Dranetra.Data;
+    using global::Dranetra.Devices;
     using FirstFloor.ModernUI.Presentation;
-    using Helper;
-    using Infrastructure.Configuration;
     using Infrastructure.Notifications;
+    using Managers;
     using Microsoft.Extensions.DependencyInjection;
-    using Models;
-    using PluginManagement;
     using ReactiveUI;
-    using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data;
+    using Dordetec.Dranetra.Devices.RalreRix.Data;
     using Dordetec.Dranetra.Devices.ControlPatterns;
 
     public partial class FocuserViewModel : ReactiveObject, IDisposable
@@ -75,8 +71,10 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     snapshot =>
                         {
                             // Each snapshot replaces the stored dump, so only the latest one is
-                            // kept. A notice is published every time.
+                            // kept, and the settings are saved with it. A notice is published
+                            // every time.
                             Settings.VariablesDump = snapshot;
+                            SettingsManager.SaveConfig(Settings, true, this.services.GetService<EventAggregator>());
                             this.services.GetService<EventAggregator>()
                                 .Publish(new Message("Focuser variables persisted", MessageLevels.Info));
                         });
@@ -90,7 +88,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         private CompositeDisposable BindToFocuserChanges()
         {
             ISteelDriveController focuser = this.selected.Plugin.Focuser;
-            this.AllowedMicrosteppingValues = Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data.Microstepping.AllowedValues;
+            this.AllowedMicrosteppingValues = Dordetec.Dranetra.Devices.RalreRix.Data.Microstepping.AllowedValues;
             // The option lists are filled before the subscriptions start, so that selectors bound
             // to them are populated when the first values arrive.
             this.AllowedTemperatureSourceValues = Enum.GetValues(typeof(TemperatureSource))

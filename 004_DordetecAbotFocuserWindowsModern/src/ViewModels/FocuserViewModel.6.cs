@@ -1,15 +1,12 @@
 using Dranetra.Data;
 using Dranetra.Devices;
-using FirstFloor.ModernUI.Windows.Controls.Dialogs;
 using JetBrains.Annotations;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using PluginContracts;
 using ReactiveUI;
-using Dordetec.Abot.Focuser.DataModel;
-using Dordetec.Abot.MvvmCore;
-using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
 using Dordetec.Logging.Interfaces;
 using System;
 using System.Reactive;
@@ -47,7 +44,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             // traffic up to that point can still be received.
             dataStreamDisposable?.Dispose();
             dataStreamDisposable = null;
-            ConnectionState = ConnectionState.Connected;
+            ConnectionState = ConnectionState.Disconnected;
             IsConnected = false;
         }
 
@@ -103,7 +100,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             }
 
             return ExecuteFocuserCommandAsync(
-                    f => f.AdjustPositionAsync(StepSize),
+                    f => f.AdjustPositionAsync((int)Math.Round(StepSize)),
                     "Adjust up",
                     true);
         }
@@ -121,7 +118,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             }
 
             return ExecuteFocuserCommandAsync(
-                    f => f.AdjustPositionAsync(-StepSize),
+                    f => f.AdjustPositionAsync(-(int)Math.Round(StepSize)),
                     "Adjust down",
                     true);
         }
@@ -141,7 +138,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             // UserHoldCurrent property. The current, microstepping and PID setters below follow
             // the same pattern.
             return ExecuteFocuserCommandAsync(
-                f => f.HoldCurrent.SetAsync(userHoldCurrent),
+                f => f.HoldCurrent.SetAsync(new PotentiometerSetting(userHoldCurrent)),
                 $"Change hold current to: {UserHoldCurrent}",
                 true);
         }
@@ -149,7 +146,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         private Task PerformSetMoveCurrentAsync()
         {
             return ExecuteFocuserCommandAsync(
-                f => f.MoveCurrent.SetAsync(userMoveCurrent),
+                f => f.MoveCurrent.SetAsync(new PotentiometerSetting(userMoveCurrent)),
                 $"Change move current to: {UserMoveCurrent}",
                 true);
         }
@@ -157,7 +154,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         private Task PerformSetMicrosteppingAsync()
         {
             return ExecuteFocuserCommandAsync(
-                f => f.Microstepping.SetAsync(userMicrostepping),
+                f => f.Microstepping.SetAsync(new Microstepping(userMicrostepping)),
                 $"Change microstepping to: {UserMicrostepping}",
                 true);
         }

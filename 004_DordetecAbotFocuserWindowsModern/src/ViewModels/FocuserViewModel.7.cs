@@ -6,7 +6,7 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using ReactiveUI;
-using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
 using Newtonsoft.Json;
 using Microsoft.CSharp;
 
@@ -26,24 +26,24 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             // The log message is built when this call is made, but the lambda reads UserPidTarget
             // only when it runs. If the property changes in between, the logged value and the sent
             // value can differ. The same holds for every handler below.
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
-                f => f.SetPidTargetTemperature(UserPidTarget),
+            await ExecuteFocuserCommandAsync(
+                f => f.PidTarget.SetAsync(new Temperature(UserPidTarget)),
                 $"Change PID target to: {new Temperature(UserPidTarget)}",
                 true);
         }
 
         async void OnOkCommandChangeUserPwm()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
-                f => f.SetPwm(UserPwm),
+            await ExecuteFocuserCommandAsync(
+                f => f.Pwm.SetAsync(new PwmLevel(UserPwm)),
                 $"Change PWM to: {new PwmLevel(UserPwm)}",
                 true);
         }
 
         async void OnOkCommandChangeUserTemperatureCompensationSource()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
-                f => f.SetTemperatureCompensationSource(UserTemperatureCompensationSource),
+            await ExecuteFocuserCommandAsync(
+                f => f.TemperatureCompensationSource.SetAsync(UserTemperatureCompensationSource),
                 $"Change temperature compensation source to: {UserTemperatureCompensationSource}",
                 true);
         }
@@ -54,7 +54,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// </summary>
         async void OnOkCommandToggleTemperatureCompensationEnabled()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
+            await ExecuteFocuserCommandAsync(
                 f => f.TemperatureCompensationEnabled.SetAsync(UserTemperatureCompensationEnabled),
                 $"Toggle temperature compensation enabled state to: {UserTemperatureCompensationEnabled}",
                 true);
@@ -67,7 +67,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// </summary>
         async void OnOkCommandEnableTemperatureCompensationEnabled()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
+            await ExecuteFocuserCommandAsync(
                 f => f.TemperatureCompensationEnabled.SetAsync(true),
                 $"Toggle temperature compensation enabled state to: {true}",
                 true);
@@ -79,7 +79,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// </summary>
         async void OnOkCommandDisableTemperatureCompensationEnabled()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
+            await ExecuteFocuserCommandAsync(
                 f => f.TemperatureCompensationEnabled.SetAsync(false),
                 $"Toggle temperature compensation enabled state to: {false}",
                 true);
@@ -87,7 +87,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 
         async void OnOkCommandToggleTemperatureCompensationPaused()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
+            await ExecuteFocuserCommandAsync(
                 f => f.TemperatureCompensationPaused.SetAsync(UserTemperatureCompensationPaused),
                 $"Toggle temperature compensation paused state to: {UserTemperatureCompensationPaused}",
                 true);
@@ -98,7 +98,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// </summary>
         async void OnOkCommandEnableTemperatureCompensationPaused()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
+            await ExecuteFocuserCommandAsync(
                 f => f.TemperatureCompensationPaused.SetAsync(true),
                 $"Toggle temperature compensation paused state to: {true}",
                 true);
@@ -109,7 +109,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// </summary>
         async void OnOkCommandDisableTemperatureCompensationPaused()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
+            await ExecuteFocuserCommandAsync(
                 f => f.TemperatureCompensationPaused.SetAsync(false),
                 $"Toggle temperature compensation paused state to: {false}",
                 true);
@@ -117,8 +117,8 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 
         async void OnOkCommandChangeUserTemperatureCompensationDelta()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
-                f => f.SetTemperatureCompensationDelta(UserTemperatureCompensationDelta),
+            await ExecuteFocuserCommandAsync(
+                f => f.TemperatureCompensationDelta.SetAsync(new Temperature(UserTemperatureCompensationDelta)),
                 $"Change temperature compensation delta to: {new Temperature(UserTemperatureCompensationDelta)}",
                 true);
         }
@@ -129,32 +129,32 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// </summary>
         async void OnOkCommandChangeTemperatureCompensationFactor()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
-                f => f.SetTemperatureCompensationFactor(TemperatureCompensationFactor),
+            await ExecuteFocuserCommandAsync(
+                f => f.TemperatureCompensationFactor.SetAsync(TemperatureCompensationFactor),
                 $"Change temperature compensation factor to:  {TemperatureCompensationFactor}",
                 true);
         }
 
         async void OnOkCommandChangeUserTemperatureCompensationPeriod()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
-                f => f.SetTemperatureCompensationPeriod(UserTemperatureCompensationPeriod),
+            await ExecuteFocuserCommandAsync(
+                f => f.TemperatureCompensationPeriod.SetAsync(UserTemperatureCompensationPeriod),
                 $"Change temperature compensation period to:  {UserTemperatureCompensationPeriod}",
                 true);
         }
 
         async void OnOkCommandChangeUserAmbientSensor()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
-                f => f.SetAmbientSensor(UserAmbientSensor),
+            await ExecuteFocuserCommandAsync(
+                f => f.AmbientSensor.SetAsync(UserAmbientSensor),
                 $"Changed ambient sensor to: {UserAmbientSensor}",
                 true);
         }
 
         async void OnOkCommandChangeUserAutoDew()
         {
-            await ExecuteFocuserCommandAsync<ISteelDriveController>(
-                f => f.SetAutoDew(UserAutoDewEnabled),
+            await ExecuteFocuserCommandAsync(
+                f => f.AutoDewEnabled.SetAsync(UserAutoDewEnabled),
                 $"Toggle AutoDew state to:  {UserAutoDewEnabled}",
                 true);
         }

@@ -15,12 +15,12 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// </summary>
         private void SubscribeToFocuserValueChanged(Settings settings)
         {
-            // Wraps the ValueChanged event so that adding and removing the handler follows the
+            // Wraps the settings' PropertyChanged event so that adding and removing the handler follows the
             // subscription; each raise becomes one notification carrying its sender and EventArgs.
             var eventObservable =
-                System.Reactive.Linq.Observable.FromEventPattern<EventArgs>(
-                    (h) => { FocuserForViewModel.ValueChanged += h; },
-                                            (h) => { FocuserForViewModel.ValueChanged -= h; });
+                System.Reactive.Linq.Observable.FromEventPattern<System.ComponentModel.PropertyChangedEventHandler, System.ComponentModel.PropertyChangedEventArgs>(
+                    (h) => { settings.PropertyChanged += h; },
+                                            (h) => { settings.PropertyChanged -= h; });
 
             // Throttle saves only after 4 quiet seconds, so a burst of changes gives one save.
             // ObserveOnDispatcher runs the save on the dispatcher thread, since Throttle emits on

@@ -2,16 +2,14 @@ using Dranetra.Data;
 using Dranetra.Devices;
 using PluginContracts;
 using ReactiveUI;
-using Dordetec.Abot.Focuser.Windows.Modern.Extensions;
 using Dordetec.Abot.Focuser.Windows.Modern.Windows;
-using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
 using System;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Utility;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 {

@@ -1,10 +1,8 @@
 using System.Reactive.Linq;
 using Dranetra.Data;
-using Plugin;
 using ReactiveUI;
 using System.Windows;
 using System.Windows.Input;
-using Dranetra.Data.Sensor;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 {

@@ -1,5 +1,4 @@
 using Dranetra.Devices;
-using Dranetra.Devices.ControlPatterns;
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
@@ -8,7 +7,6 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using ReactiveUI;
-using Dordetec.Abot.Focuser.Plugins;
 using static ReactiveUI.WhenAnyMixin;
 using static ReactiveUI.ObservedChangedMixin;
 using static ReactiveUI.OAPHCreationHelperMixin;

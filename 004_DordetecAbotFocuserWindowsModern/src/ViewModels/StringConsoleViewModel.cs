@@ -6,8 +6,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Collections.Immutable;
-using Dordetec.Abot.Focuser.Windows.Modern.EventContracts;
-using Dordetec.Abot.Focuser.Windows.Modern.Infrastructure.ExtensionMethods;
 using Dordetec.Abot.Focuser.Windows.Modern.Infrastructure.Notifications;
 using ReactiveUI;
 
@@ -101,7 +99,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 .Select(b => b ? MessageLevels.Info : MessageLevels.None)
                 .CombineLatest(
                     this.WhenAnyValue(x => x.IsOverrideOn).Select(b => b ? MessageLevels.Override : MessageLevels.None),
-                    this.WhenAnyValue(x => x.IsErrorOn).Select(b => b ? MessageLevels.Error : MessageLevels.None),
+                    this.WhenAnyValue(x => x.IsErrorOn).Select(b => b ? MessageLevels.Error | MessageLevels.Warning : MessageLevels.None),
                     (i, o, e) => i | o | e);
 
             this.subscriptions.Add(filters.ObserveOn(Application.Current.Dispatcher).Subscribe(filter =>
@@ -133,8 +131,8 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 
         /// <summary>
         /// Keeps the buffer at no more than limit entries. At 1000 entries, the oldest is dropped
-        /// and its counter decremented before the new one is queued, so the count stays 1000. Any
-        /// level other than the three throws.
+        /// and its counter decremented before the new one is queued, so the count stays 1000.
+        /// Warnings are counted with errors; any other level throws.
         /// </summary>
         private void ModifyQueue(Message message)
         {
@@ -149,7 +147,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     this.OverrideCount--;
                 }
-                else // Error
+                else // Error or Warning
                 {
                     this.ErrorCount--;
                 }
@@ -165,7 +163,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             {
                 this.OverrideCount++;
             }
-            else if (message.Level == MessageLevels.Error)
+            else if (message.Level == MessageLevels.Error || message.Level == MessageLevels.Warning)
             {
                 this.ErrorCount++;
             }

@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Shell;
 using PluginContracts;
 using ReactiveUI;
-using Dordetec.Abot.Focuser.Windows.Modern.EventContracts;
-using Dordetec.Abot.Focuser.Windows.Modern.Infrastructure.ExtensionMethods;
 using Dordetec.Abot.Focuser.Windows.Modern.Infrastructure.Notifications;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels

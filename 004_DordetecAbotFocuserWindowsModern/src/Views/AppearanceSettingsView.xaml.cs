@@ -13,7 +13,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Views
     /// <summary>
     /// AppearanceSettingsView
     /// </summary>
-    public partial class AppearanceSettingsView : UserControl, IViewFor<AppearanceSettingsViewModel>, IActivatable
+    public partial class AppearanceSettingsView : UserControl, IViewFor<AppearanceSettingsViewModel>, IActivatableView
     {
         /// <summary>
         /// The ViewModelProperty

@@ -8,7 +8,7 @@ using System.Windows.Controls.Primitives;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.Views
 {
-    public partial class CommunicationView : UserControl, IViewFor<WizardSettingsViewModel>, IActivatable
+    public partial class CommunicationView : UserControl, IViewFor<WizardSettingsViewModel>, IActivatableView
     {
         // DependencyProperty stuff required by IViewFor
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(

@@ -1,3 +1,4 @@
+using System;
 using Dordetec.Abot.Focuser.Windows.Modern.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
@@ -46,8 +47,13 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Views
             // box.
             if (e.Key == Key.Return)
             {
-                vm.MoveTo.Execute();
+                vm.MoveTo.Execute().Subscribe();
             }
+        }
+
+        private void OpenBookmarks_Click(object sender, RoutedEventArgs e)
+        {
+            new Windows.BookmarksWindow().Show();
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.Views
 {
-    public partial class MotorSettingsView : UserControl, IViewFor<FocuserViewModel>, IActivatable
+    public partial class MotorSettingsView : UserControl, IViewFor<FocuserViewModel>, IActivatableView
     {
         // DependencyProperty stuff required by IViewFor
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(

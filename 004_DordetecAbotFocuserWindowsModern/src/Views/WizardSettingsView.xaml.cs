@@ -9,7 +9,7 @@ using System.Windows.Controls;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.Views
 {
-    public partial class WizardSettingsView : UserControl, IViewFor<WizardSettingsViewModel>, IActivatable
+    public partial class WizardSettingsView : UserControl, IViewFor<WizardSettingsViewModel>, IActivatableView
     {
         // DependencyProperty stuff required by IViewFor
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(

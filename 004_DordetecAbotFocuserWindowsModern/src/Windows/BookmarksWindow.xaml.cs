@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 using PluginContracts;
 using ReactiveUI;
 using Dordetec.Abot.Focuser.Windows.Modern.ViewModels;
-using Dordetec.Dranetra.Devices.DaldeliaSteelDrive.Data;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
 using Dordetec.Dranetra.Devices.ControlPatterns;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
@@ -16,7 +16,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
     /// <summary>
     /// Interaction logic for BookmarksWindow.xaml
     /// </summary>
-    public partial class BookmarksWindow : IViewFor<BookmarksViewModel>, IActivatable
+    public partial class BookmarksWindow : IViewFor<BookmarksViewModel>, IActivatableView
     {
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(
             "ViewModel", typeof(BookmarksViewModel), typeof(BookmarksWindow));
@@ -103,13 +103,13 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
             var currentTemperature = 0d;
             switch (focuserViewModel.TemperatureCompensationSource)
             {
-                case TemperatureSource.Sensor1:
+                case TemperatureSource.FirstSensor:
                     currentTemperature = focuserViewModel.FirstSensorTemperature;
                     break;
-                case TemperatureSource.Sensor2:
+                case TemperatureSource.SecondSensor:
                     currentTemperature = focuserViewModel.SecondSensorTemperature;
                     break;
-                case TemperatureSource.Auto:
+                case TemperatureSource.AverageSensor:
                     currentTemperature = focuserViewModel.AverageSensorTemperature;
                     break;
             }

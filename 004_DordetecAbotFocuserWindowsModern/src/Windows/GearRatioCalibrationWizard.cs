@@ -1,3 +1,4 @@
+using System;
 using FirstFloor.ModernUI.Windows.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
@@ -58,7 +59,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
 		/// </summary>
 		private void IntroPage_Leave(object sender, RoutedEventArgs e)
 		{
-			ViewModel.FocuserViewModel.ChangeToSteps.Execute();
+			ViewModel.FocuserViewModel.ChangeToSteps.Execute().Subscribe();
 		}
 
 		/// <summary>
@@ -77,7 +78,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
 
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
-			ViewModel.FocuserViewModel.Connect.Execute();
+			ViewModel.FocuserViewModel.Connect.Execute().Subscribe();
 		}
 
 		/// <summary>
@@ -87,7 +88,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
 		{
 			if (e.Key == Key.Return)
 			{
-				ViewModel.FocuserViewModel.MoveTo.Execute();
+				ViewModel.FocuserViewModel.MoveTo.Execute().Subscribe();
 			}
 		}
 	}

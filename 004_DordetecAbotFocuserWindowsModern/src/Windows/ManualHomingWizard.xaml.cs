@@ -12,7 +12,7 @@ using Xceed.Wpf.Toolkit;
 
 namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
 {
-    public partial class ManualHomingWizard : ModernWindow, IViewFor<ManualHomingWizardViewModel>, IActivatable
+    public partial class ManualHomingWizard : ModernWindow, IViewFor<ManualHomingWizardViewModel>, IActivatableView
     {
         public static readonly DependencyProperty ViewModelProperty =
             DependencyProperty.Register("ViewModel", typeof(ManualHomingWizardViewModel), typeof(ManualHomingWizard));

@@ -1,6 +1,5 @@
 using System;
 using Dranetra;
-using Dranetra.Devices.Base;
 using FirstFloor.ModernUI.Windows.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
@@ -86,7 +85,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
 		{
 			if (ViewModel.FocuserViewModel.IsMillimeteters)
 			{
-				var length = Dranetra.Data.Length.FromMillimeters(ViewModel.CurrentPosition);
+				var length = global::Dranetra.Data.Length.FromMillimeters(ViewModel.CurrentPosition);
 				await SelectedPlugin.Plugin.Focuser.SetPositionAsync(length);
 			}
 			else
@@ -106,7 +105,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
 		{
 			if (ViewModel.FocuserViewModel.IsMillimeteters)
 			{
-				var length = Dranetra.Data.Length.FromMillimeters(ViewModel.MaxPosition);
+				var length = global::Dranetra.Data.Length.FromMillimeters(ViewModel.MaxPosition);
 				await SelectedPlugin.Plugin.Focuser.SetLimitAsync(length);
 			}
 			else
@@ -120,14 +119,14 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
 
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
-			ViewModel.FocuserViewModel.Connect.Execute();
+			ViewModel.FocuserViewModel.Connect.Execute().Subscribe();
 		}
 
 		private void MoveTo_KeyDown(object sender, KeyEventArgs e)
 		{
 			if (e.Key == Key.Return)
 			{
-				ViewModel.FocuserViewModel.MoveTo.Execute();
+				ViewModel.FocuserViewModel.MoveTo.Execute().Subscribe();
 			}
 		}
 	}

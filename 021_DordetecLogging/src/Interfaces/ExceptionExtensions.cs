@@ -31,5 +31,35 @@ namespace Dordetec.Logging.Interfaces
 
             return buffer.ToString();
         }
+
+        /// <summary>
+        /// Like GetFlatMessage, but each exception, outermost first, gives its type, its message
+        /// and its stack trace, all joined with the separator.
+        /// </summary>
+        public static string GetFlatFullInfo(this Exception e, string separator = "\n")
+        {
+            var buffer = new StringBuilder();
+
+            for (; e != null; e = e.InnerException)
+            {
+                if (buffer.Length > 0)
+                    buffer.Append(separator);
+
+                buffer.Append(e.GetType().FullName + ": " + e.Message);
+
+                if (e.StackTrace != null)
+                    buffer.Append(separator + e.StackTrace);
+            }
+
+            return buffer.ToString();
+        }
+
+        /// <summary>
+        /// Type, message and stack trace of the exception and of each inner exception, one per line.
+        /// </summary>
+        public static string GetFullInfo(this Exception e)
+        {
+            return e.GetFlatFullInfo(Environment.NewLine);
+        }
     }
 }

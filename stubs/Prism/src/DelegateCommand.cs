@@ -17,11 +17,6 @@ namespace Microsoft.Practices.Prism.Commands
         private readonly Func<bool> canExecuteMethod;
         private readonly List<KeyValuePair<EventHandler, SynchronizationContext>> handlers = new List<KeyValuePair<EventHandler, SynchronizationContext>>();
 
-        public DelegateCommand(Action executeMethod)
-            : this(executeMethod, () => true)
-        {
-        }
-
         public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
         {
             if (executeMethod == null || canExecuteMethod == null)
@@ -54,16 +49,6 @@ namespace Microsoft.Practices.Prism.Commands
             }
         }
 
-        public bool CanExecute()
-        {
-            return this.canExecuteMethod();
-        }
-
-        public void Execute()
-        {
-            this.executeMethod();
-        }
-
         public void RaiseCanExecuteChanged()
         {
             KeyValuePair<EventHandler, SynchronizationContext>[] snapshot;
@@ -87,12 +72,12 @@ namespace Microsoft.Practices.Prism.Commands
 
         bool ICommand.CanExecute(object parameter)
         {
-            return this.CanExecute();
+            return this.canExecuteMethod();
         }
 
         void ICommand.Execute(object parameter)
         {
-            this.Execute();
+            this.executeMethod();
         }
     }
 }

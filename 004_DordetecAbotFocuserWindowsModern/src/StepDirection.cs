@@ -1,0 +1,8 @@
+namespace Dordetec.Abot.Focuser.Windows.Modern
+{
+    public enum StepDirection
+    {
+        Up,
+        Down
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace InstallerUI
+{
+    /// <summary>
+    /// Interaction logic for DeinstallationSuccessControlView.xaml
+    /// </summary>
+    public partial class DeinstallationSuccessControlView : UserControl
+    {
+        public DeinstallationSuccessControlView()
+        {
+            InitializeComponent();
+        }
+    }
+}

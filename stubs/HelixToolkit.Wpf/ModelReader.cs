@@ -1,0 +1,26 @@
+// Stand-in for HelixToolkit.Wpf.ModelReader: the base of the model file readers; builds a Model3DGroup from a stream.
+using System.IO;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+using System.Windows.Threading;
+
+namespace HelixToolkit.Wpf
+{
+    public abstract class ModelReader
+    {
+        protected ModelReader(Dispatcher dispatcher = null)
+        {
+            Dispatcher = dispatcher;
+        }
+
+        public Dispatcher Dispatcher { get; }
+
+        public abstract Model3DGroup Read(Stream s);
+
+        protected static GeometryModel3D CreateModel(MeshGeometry3D mesh)
+        {
+            var material = new DiffuseMaterial(Brushes.Gray);
+            return new GeometryModel3D(mesh, material) { BackMaterial = material };
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading.Tasks;
+using Dordetec.Dranetra.Devices.RalreRix;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
+using Dordetec.Dranetra.Devices.RalreRix.Mocking;
+using Dordetec.Logging.Interfaces;
+
+namespace Controller.Tests
+{
+    internal sealed class SilentLogger : ILogger
+    {
+        public void Verbose(string message) { }
+        public void Info(string message) { }
+        public void Warning(string message) { }
+        public void Error(string message) { }
+        public void Critical(string message) { }
+    }
+
+    /// <summary>
+    /// The controller on the simulated device, joined as the Host joins them, with short periods.
+    /// </summary>
+    internal sealed class Rig : IDisposable
+    {
+        private static readonly TimeSpan waitLimit = TimeSpan.FromSeconds(10);
+
+        public ISteelDriveController Controller { get; }
+
+        public Rig(int stepsPerSecond = 20000)
+        {
+            var config = new SteelDriveControllerConfig
+            {
+                UpdatePeriod = TimeSpan.FromMilliseconds(40),
+                UpdateTimeout = TimeSpan.FromSeconds(5),
+                MoveTimeout = TimeSpan.FromSeconds(15),
+                StopTimeout = TimeSpan.FromSeconds(5),
+                ResetTimeout = TimeSpan.FromSeconds(5),
+                VariableUpdateTimeout = TimeSpan.FromSeconds(5),
+                VariableDecay = TimeSpan.Zero,
+                AfterConnectDelay = TimeSpan.Zero,
+                AfterResetDelay = TimeSpan.Zero,
+                ImportTimeout = TimeSpan.FromSeconds(10),
+                ExportTimeout = TimeSpan.FromSeconds(5),
+            };
+            var mockConfig = new MockConfig { StepsPerSecond = stepsPerSecond };
+            var logger = new SilentLogger();
+            Controller = new SteelDriveController(config, new MockCommunicator(mockConfig, logger), logger);
+        }
+
+        public static async Task<Rig> ConnectedAsync(int stepsPerSecond = 20000)
+        {
+            var rig = new Rig(stepsPerSecond);
+            await rig.Controller.ConnectAsync();
+            return rig;
+        }
+
+        /// <summary>The current value of a sequence that replays it.</summary>
+        public static Task<T> Current<T>(IObservable<T> sequence) =>
+            sequence.FirstAsync().Timeout(waitLimit).ToTask();
+
+        public static Task<T> Next<T>(IObservable<T> sequence, Func<T, bool> predicate) =>
+            sequence.Where(predicate).FirstAsync().Timeout(waitLimit).ToTask();
+
+        /// <summary>
+        /// Waits until two whole polls have run after the call (a state is pushed before the
+        /// variables of its poll are read).
+        /// </summary>
+        public Task PollsAsync() => Controller.Heartbeats.Skip(3).FirstAsync().Timeout(waitLimit).ToTask();
+
+        public void Dispose() => Controller.Dispose();
+    }
+}
