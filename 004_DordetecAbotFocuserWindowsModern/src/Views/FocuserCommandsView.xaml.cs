@@ -53,7 +53,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Views
 
         private void OpenBookmarks_Click(object sender, RoutedEventArgs e)
         {
-            new Windows.BookmarksWindow().Show();
+            new Windows.BookmarksWindow().ShowDialog();
         }
     }
 }
