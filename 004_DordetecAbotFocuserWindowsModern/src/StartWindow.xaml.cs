@@ -112,7 +112,10 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
             {
                 // The install folder may be read-only; the placement is then not kept.
             }
+        }
 
+        private void Window_Closed(object sender, EventArgs e)
+        {
             if (!chosen)
             {
                 Application.Current.Shutdown();

@@ -49,15 +49,28 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
         }
 
         /// <summary>
-        /// Kills every process named like the host executable, except this process.
+        /// Kills every process started from the configured host executable, never this process.
         /// </summary>
         public void KillAllHosts()
         {
             var ownId = Environment.ProcessId;
             foreach (var process in Process.GetProcessesByName(hostProcessName))
             {
-                if (process.Id != ownId)
+                if (process.Id != ownId && RunsHostExecutable(process))
                     Kill(process);
+            }
+        }
+
+        private bool RunsHostExecutable(Process process)
+        {
+            try
+            {
+                return string.Equals(process.MainModule?.FileName, hostPath, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                // Processes of other users cannot be inspected; they are not ours.
+                return false;
             }
         }
 

@@ -101,7 +101,28 @@ namespace Ascom.Tests
                     }
                 }
 
+                KillLeftHosts();
                 Directory.Delete(folder, true);
+            }
+        }
+
+        // The Supervisor kills its hosts by process name, which Linux cuts to 15 characters, so a
+        // host started from this fixture's folder can outlive it.
+        private void KillLeftHosts()
+        {
+            foreach (string dir in Directory.GetDirectories("/proc"))
+            {
+                if (!int.TryParse(Path.GetFileName(dir), out int pid)) continue;
+                try
+                {
+                    if (File.ReadAllText(Path.Combine(dir, "cmdline")).StartsWith(folder, StringComparison.Ordinal))
+                    {
+                        Process.GetProcessById(pid).Kill();
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is InvalidOperationException)
+                {
+                }
             }
         }
 

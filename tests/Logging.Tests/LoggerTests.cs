@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -7,12 +8,20 @@ using Xunit;
 
 namespace Logging.Tests
 {
-    public class LoggerTests
+    public class LoggerTests : IDisposable
     {
+        private string directory;
+
+        public void Dispose()
+        {
+            if (Directory.Exists(directory))
+                Directory.Delete(directory, true);
+        }
+
         [Fact]
         public void ConfigFileDrivesConsoleAndFile()
         {
-            TestConfig.Load(out var directory);
+            TestConfig.Load(out directory);
 
             var console = TestConfig.CaptureConsole(() =>
             {
@@ -41,7 +50,7 @@ namespace Logging.Tests
         [Fact]
         public void FileRollsBySizeAndKeepsTheNewestArchives()
         {
-            TestConfig.Load(out var directory);
+            TestConfig.Load(out directory);
             var logger = new Logger("Roller");
 
             // About 120 bytes a line, so a 1 KB file holds 9 lines and 60 lines roll 6 times.
@@ -69,7 +78,7 @@ namespace Logging.Tests
         {
             // As the Host does: its logger exists before it edits the loaded section.
             var logger = new Logger("Host");
-            var config = TestConfig.Load(out var directory);
+            var config = TestConfig.Load(out directory);
 
             config.ConsoleSink.Enabled = false;
             config.FileSink.TextFormatter.VerbosityThreshold = EventLevel.Info;

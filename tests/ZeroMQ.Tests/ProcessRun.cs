@@ -31,6 +31,7 @@ namespace ZeroMQ.Tests
             Path.Combine(SupervisorDir, "Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor.dll.config");
         private static readonly string hostConfig =
             Path.Combine(SupervisorDir, "host", HostProcessName + ".dll.config");
+        private static readonly string hostPath = Path.Combine(SupervisorDir, "host", HostProcessName);
 
         private readonly List<Process> processes = new List<Process>();
         private readonly List<IDisposable> disposables = new List<IDisposable>();
@@ -99,7 +100,12 @@ namespace ZeroMQ.Tests
         public static Task<T> WaitFor<T>(IObservable<T> sequence, Func<T, bool> predicate, int seconds = 20)
             => sequence.FirstAsync(predicate).Timeout(TimeSpan.FromSeconds(seconds)).ToTask();
 
-        public static Process[] Hosts() => Process.GetProcessesByName(HostProcessName);
+        /// <summary>
+        /// Hosts started from this test run's copy of the Host (other runs may have their own).
+        /// </summary>
+        public static Process[] Hosts() => Process.GetProcessesByName(HostProcessName)
+            .Where(p => { try { return p.MainModule?.FileName == hostPath; } catch (Exception) { return false; } })
+            .ToArray();
 
         public static void AssertExits(Process process, int seconds)
             => Assert.True(process.WaitForExit(seconds * 1000), $"process {process.Id} still running after {seconds} s");

@@ -47,7 +47,6 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Managers
                 throw new InvalidDataException($"{path} holds no settings.");
             }
 
-            paths.Remove(settings);
             paths.Add(settings, Path.GetFullPath(path));
             return settings;
         }
@@ -58,22 +57,23 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Managers
         /// </summary>
         public static void SaveConfig(Settings settings, bool silent, EventAggregator eventAggregator)
         {
-            if (!paths.TryGetValue(settings, out var path))
-            {
-                path = Path.Combine(ConfigFolder, string.Join("_", (settings.ConfigName ?? "config").Split(Path.GetInvalidFileNameChars())) + ".json");
-                paths.Add(settings, path);
-            }
+            var path = paths.GetValue(settings, s =>
+                Path.Combine(ConfigFolder, string.Join("_", (s.ConfigName ?? "config").Split(Path.GetInvalidFileNameChars())) + ".json"));
 
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var temporary = path + ".tmp";
-            File.WriteAllText(temporary, JsonConvert.SerializeObject(settings, jsonSettings));
-            if (File.Exists(path))
+            // Saves come from the dispatcher and from the command thread; one at a time.
+            lock (paths)
             {
-                File.Replace(temporary, path, null);
-            }
-            else
-            {
-                File.Move(temporary, path);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                var temporary = path + ".tmp";
+                File.WriteAllText(temporary, JsonConvert.SerializeObject(settings, jsonSettings));
+                if (File.Exists(path))
+                {
+                    File.Replace(temporary, path, null);
+                }
+                else
+                {
+                    File.Move(temporary, path);
+                }
             }
 
             if (!silent)

@@ -800,9 +800,9 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                              {
                                  json = await streamReader.ReadToEndAsync();
                              }
-                             // A settings file is a JSON sequence of key/value string pairs, the
+                             // A settings file is a JSON object of key/value string pairs, the
                              // same shape Export writes.
-                             var result = JsonConvert.DeserializeObject<IEnumerable<KeyValuePair<string, string>>>(json);
+                             var result = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
                              // Null values become empty strings, so the import gets no null
                              // values. A file whose JSON is null gives a null result and throws
                              // here, and the catch reports it.

@@ -58,7 +58,7 @@ namespace Dordetec.Logging.Sinks
             {
                 var traceSink = config.TraceSink;
                 sinks.Add(new LogSink("trace", traceSink.Allows,
-                    e => Trace.WriteLine(e.Schema.Level.ToDordetecLevel() + " " + GetSender(e, traceSink.IncludeFullSenderInfo) + ": " + new EventPayload(e.Payload).RawMessage)));
+                    e => Trace.WriteLine(e.Schema.Level.ToDordetecLevel() + " " + GetSenderAndMessage(e, traceSink.IncludeFullSenderInfo))));
             }
 
             var listener = config.TraceListener;
@@ -129,7 +129,7 @@ namespace Dordetec.Logging.Sinks
             var timestamp = config.ForceUtc
                 ? entry.Timestamp.UtcDateTime.ToString(config.TimestampFormat)
                 : entry.Timestamp.ToString(config.TimestampFormat);
-            var text = timestamp + " " + GetSender(entry, config.IncludeFullSenderInfo) + ": " + new EventPayload(entry.Payload).RawMessage;
+            var text = timestamp + " " + GetSenderAndMessage(entry, config.IncludeFullSenderInfo);
 
             switch (entry.Schema.Level.ToDordetecLevel())
             {
@@ -147,15 +147,16 @@ namespace Dordetec.Logging.Sinks
         }
 
         /// <summary>
-        /// The full sender info adds the machine and the process, as "Host [PC1 Host#4242]".
+        /// "Host: Started", or with the full sender info "Host [PC1 Host#4242]: Started".
         /// </summary>
-        internal static string GetSender(EventEntry entry, bool includeFullSenderInfo)
+        private static string GetSenderAndMessage(EventEntry entry, bool includeFullSenderInfo)
         {
             var payload = new EventPayload(entry.Payload);
-
-            return includeFullSenderInfo
+            var sender = includeFullSenderInfo
                 ? payload.Sender + " [" + payload.MachineName + " " + payload.ProcessName + "#" + payload.ProcessId + "]"
                 : payload.Sender;
+
+            return sender + ": " + payload.RawMessage;
         }
 
         internal static string Format(IEventTextFormatter formatter, EventEntry entry)

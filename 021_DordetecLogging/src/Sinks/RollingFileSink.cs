@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Dordetec.Logging.Configuration;
+using Dordetec.Logging.Interfaces;
 using Microsoft.Practices.EnterpriseLibrary.SemanticLogging;
 using Microsoft.Practices.EnterpriseLibrary.SemanticLogging.Formatters;
 using Microsoft.Practices.EnterpriseLibrary.SemanticLogging.Sinks;
@@ -13,7 +17,8 @@ namespace Dordetec.Logging.Sinks
     /// Writes formatted entries to a file that rolls by size and by interval as FileSinkConfig says.
     /// A rolled file is archived beside it as "name.{timestamp}.ext" (with ".n" before ".ext" when
     /// that name is taken and FileExistsBehavior is Increment), and only the newest
-    /// MaxArchivedFiles archives are kept.
+    /// MaxArchivedFiles archives are kept. With IsAsync the entries are written on a background task
+    /// in the order they came.
     /// </summary>
     public class RollingFileSink : IDisposable
     {
@@ -22,6 +27,8 @@ namespace Dordetec.Logging.Sinks
         private readonly FileSinkConfig config;
         private readonly IEventTextFormatter formatter;
         private readonly string path;
+        private readonly BlockingCollection<EventEntry> queue;
+        private readonly Task worker;
         private StreamWriter writer;
         private DateTime fileStart;
 
@@ -38,9 +45,36 @@ namespace Dordetec.Logging.Sinks
 
             fileStart = File.Exists(path) ? File.GetCreationTime(path) : DateTime.Now;
             Open();
+
+            if (config.IsAsync)
+            {
+                queue = new BlockingCollection<EventEntry>();
+                worker = Task.Factory.StartNew(() =>
+                {
+                    foreach (var entry in queue.GetConsumingEnumerable())
+                    {
+                        try
+                        {
+                            WriteNow(entry);
+                        }
+                        catch (Exception e)
+                        {
+                            Trace.WriteLine("Log sink file failed: " + e.GetFlatMessage("\n"));
+                        }
+                    }
+                }, TaskCreationOptions.LongRunning);
+            }
         }
 
         public void Write(EventEntry entry)
+        {
+            if (queue != null)
+                queue.Add(entry);
+            else
+                WriteNow(entry);
+        }
+
+        private void WriteNow(EventEntry entry)
         {
             var text = LogSinks.Format(formatter, entry);
             if (text.Length == 0)
@@ -124,6 +158,11 @@ namespace Dordetec.Logging.Sinks
 
         public void Dispose()
         {
+            if (queue != null)
+            {
+                queue.CompleteAdding();
+                worker.Wait(TimeSpan.FromSeconds(5));
+            }
             writer.Dispose();
         }
     }
