@@ -36,6 +36,8 @@ namespace Ascom.Tests
         {
             // Read by the Profile stand-in (ApplicationData under Mono) before its first use.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(folder, "config"));
+            // The driver logs under %ProgramData%, which Mono does not set.
+            Environment.SetEnvironmentVariable("ProgramData", Path.Combine(folder, "programdata"));
 
             var ipc = ConfigLoader.LoadFromDefaultConfig<InterProcessConfig>(InterProcessConfig.SectionName);
             string testDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);

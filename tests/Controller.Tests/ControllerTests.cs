@@ -98,7 +98,7 @@ namespace Controller.Tests
                     if (useEndstop)
                     {
                         // The drive travels to the endstop.
-                        var row = await zeroingRows.FirstAsync().Timeout(TimeSpan.FromSeconds(10));
+                        var row = await Rig.Current(zeroingRows);
                         Assert.Equal((5000, 0), (row.Start, row.Stop));
                     }
                 }
@@ -191,7 +191,7 @@ namespace Controller.Tests
             using (var rig = await Rig.ConnectedAsync())
             {
                 var c = rig.Controller;
-                var logTask = c.MovementLogsSequence.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+                var logTask = Rig.Current(c.MovementLogsSequence);
                 var before = DateTimeOffset.UtcNow;
 
                 await c.MoveToAsync(5100);

@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
@@ -11,15 +12,19 @@ namespace Controller.Tests
 {
     internal sealed class SilentLogger : ILogger
     {
-        public void Verbose(string message) { }
-        public void Info(string message) { }
-        public void Warning(string message) { }
-        public void Error(string message) { }
-        public void Critical(string message) { }
+        private static readonly bool dbg = Environment.GetEnvironmentVariable("CT_LOG") != null;
+        private static void W(string m) { if (dbg) System.IO.File.AppendAllText("/tmp/h4ct.log", DateTime.Now.ToString("HH:mm:ss.fff ") + m + "\n"); }
+        public void Verbose(string message) => W("V " + message);
+        public void Info(string message) => W("I " + message);
+        public void Warning(string message) => W("W " + message);
+        public void Error(string message) => W("E " + message);
+        public void Critical(string message) => W("C " + message);
     }
 
     /// <summary>
     /// The controller on the simulated device, joined as the Host joins them, with short periods.
+    /// The waits end on a pool thread: a test that went on on the poller's thread would dispose the
+    /// controller there, and the disposal waits for that poller.
     /// </summary>
     internal sealed class Rig : IDisposable
     {
@@ -57,16 +62,16 @@ namespace Controller.Tests
 
         /// <summary>The current value of a sequence that replays it.</summary>
         public static Task<T> Current<T>(IObservable<T> sequence) =>
-            sequence.FirstAsync().Timeout(waitLimit).ToTask();
+            sequence.FirstAsync().Timeout(waitLimit).ObserveOn(TaskPoolScheduler.Default).ToTask();
 
         public static Task<T> Next<T>(IObservable<T> sequence, Func<T, bool> predicate) =>
-            sequence.Where(predicate).FirstAsync().Timeout(waitLimit).ToTask();
+            sequence.Where(predicate).FirstAsync().Timeout(waitLimit).ObserveOn(TaskPoolScheduler.Default).ToTask();
 
         /// <summary>
         /// Waits until two whole polls have run after the call (a state is pushed before the
         /// variables of its poll are read).
         /// </summary>
-        public Task PollsAsync() => Controller.Heartbeats.Skip(3).FirstAsync().Timeout(waitLimit).ToTask();
+        public Task PollsAsync() => Controller.Heartbeats.Skip(3).FirstAsync().Timeout(waitLimit).ObserveOn(TaskPoolScheduler.Default).ToTask();
 
         public void Dispose() => Controller.Dispose();
     }

@@ -94,7 +94,14 @@ namespace ZeroMQ.Tests
             var logger = new Logger("TestClient");
             var mq = new ZeroMQObject(hostId, logger, config);
             disposables.Add(mq);
-            return (mq, new ZeroMQFocuserClient(mq, new SteelDriveControllerConfig(), config, logger));
+            // Every command waits at most 20 s for its reply.
+            var timeout = TimeSpan.FromSeconds(20);
+            var controllerConfig = new SteelDriveControllerConfig
+            {
+                MoveTimeout = timeout, StopTimeout = timeout, ResetTimeout = timeout,
+                VariableUpdateTimeout = timeout, ImportTimeout = timeout, ExportTimeout = timeout,
+            };
+            return (mq, new ZeroMQFocuserClient(mq, controllerConfig, config, logger));
         }
 
         public static Task<T> WaitFor<T>(IObservable<T> sequence, Func<T, bool> predicate, int seconds = 20)
