@@ -307,8 +307,8 @@ namespace Dordetec.Dranetra.Devices.RalreRix
         {
             var connectionState = connectionManager.ConnectionState;
             // A stop is allowed while connecting or disconnecting and even in safe state, because
-            // the check returns before the safe-state test. Every other command needs a full connection and no safe
-            // state.
+            // the check returns before the safe-state test. Every other command needs a full
+            // connection and no safe state.
             if ((command is StopCommand) && (connectionState == ConnectionState.Connected || connectionState == ConnectionState.Connecting || connectionState == ConnectionState.Disconnecting))
             {
                 return;

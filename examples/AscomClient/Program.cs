@@ -99,7 +99,21 @@ namespace AscomClient
             viewModel.SelectedFocuserKeyValuePair = viewModel.RegisteredFocusers.First(d => d.Key == ProgId);
             viewModel.Focuser = focuser;
             viewModel.PropertyChanged += (s, e) => Show(viewModel, e);
-            viewModel.IsConnected = true;
+            // After the last client left, the Supervisor refuses a Register until it has taken the host down.
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    viewModel.IsConnected = true;
+                    break;
+                }
+                catch (Exception e) when (attempt < 10)
+                {
+                    Console.WriteLine($"Connect refused ({e.Message}), retrying");
+                    Thread.Sleep(1000);
+                }
+            }
+
             focuser.Move(focuser.Position - 300);
             Thread.Sleep(1500);
             viewModel.IsConnected = false;

@@ -12,13 +12,11 @@ namespace Controller.Tests
 {
     internal sealed class SilentLogger : ILogger
     {
-        private static readonly bool dbg = Environment.GetEnvironmentVariable("CT_LOG") != null;
-        private static void W(string m) { if (dbg) System.IO.File.AppendAllText("/tmp/h4ct.log", DateTime.Now.ToString("HH:mm:ss.fff ") + m + "\n"); }
-        public void Verbose(string message) => W("V " + message);
-        public void Info(string message) => W("I " + message);
-        public void Warning(string message) => W("W " + message);
-        public void Error(string message) => W("E " + message);
-        public void Critical(string message) => W("C " + message);
+        public void Verbose(string message) { }
+        public void Info(string message) { }
+        public void Warning(string message) { }
+        public void Error(string message) { }
+        public void Critical(string message) { }
     }
 
     /// <summary>

@@ -108,6 +108,8 @@ namespace ZeroMQ.Tests
                 Assert.Contains("Connect timed out", e.Message);
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
             }
+
+            File.Delete(fakeHost);
         }
 
         [Fact]
