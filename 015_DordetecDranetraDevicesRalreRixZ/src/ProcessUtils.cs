@@ -8,13 +8,12 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
 {
     /// <summary>
     /// Starts and kills host processes. The host is started from its own executable (apphost), so
-    /// its process name tells it apart from the supervisor and from other .NET processes.
+    /// its executable path tells it apart from the supervisor and from other .NET processes.
     /// </summary>
     public class ProcessUtils
     {
         private readonly ILogger logger;
         private readonly string hostPath;
-        private readonly string hostProcessName;
 
         public ProcessUtils(ILogger logger, InterProcessConfig config)
         {
@@ -25,7 +24,6 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
             hostPath = Path.GetFullPath(config.HostExecutable, AppContext.BaseDirectory);
             if (!File.Exists(hostPath) && File.Exists(hostPath + ".exe"))
                 hostPath += ".exe";
-            hostProcessName = Path.GetFileNameWithoutExtension(hostPath);
         }
 
         public Process CreateHostProcess(string hostId)
@@ -50,11 +48,12 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
 
         /// <summary>
         /// Kills every process started from the configured host executable, never this process.
+        /// Matched by path: Linux cuts process names to 15 characters.
         /// </summary>
         public void KillAllHosts()
         {
             var ownId = Environment.ProcessId;
-            foreach (var process in Process.GetProcessesByName(hostProcessName))
+            foreach (var process in Process.GetProcesses())
             {
                 if (process.Id != ownId && RunsHostExecutable(process))
                     Kill(process);
