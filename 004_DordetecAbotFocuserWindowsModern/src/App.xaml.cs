@@ -142,7 +142,12 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
                 {
                     Settings settings = SettingsManager.GetConfig(args.First());
                     var viewModel = provider.GetService<FocuserViewModel>();
+                    // With autoconnect, the connect below imports the dump itself; the Settings
+                    // run then only picks the plugin, so it does not connect alongside it.
+                    var dump = settings.VariablesDump;
+                    if (settings.IsAutoconnecting) settings.VariablesDump = null;
                     viewModel.Settings = settings;
+                    settings.VariablesDump = dump;
                     // CompactWindow shows or hides itself through its subscription when this value
                     // changes.
                     viewModel.IsCompactView = false;

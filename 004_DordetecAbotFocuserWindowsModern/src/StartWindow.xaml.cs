@@ -61,7 +61,12 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
         private void Start(Settings settings)
         {
             var viewModel = provider.GetService<FocuserViewModel>();
+            // With autoconnect, PerformConnect below imports the dump itself; the Settings run
+            // then only picks the plugin, so it does not connect alongside it.
+            var dump = settings.VariablesDump;
+            if (settings.IsAutoconnecting) settings.VariablesDump = null;
             viewModel.Settings = settings;
+            settings.VariablesDump = dump;
 
             if (settings.UISettings.ThemeSource != null)
             {

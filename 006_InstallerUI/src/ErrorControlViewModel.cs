@@ -11,7 +11,6 @@ namespace InstallerUI
     {
         private string errorMessage;
         private int errorCode;
-        private string logName;
         private string logPath;
 
         public ErrorControlViewModel(BootstrapperApplication bootstrapper, Engine engine, ErrorEventArgs error, string logName, string logPath)
@@ -27,7 +26,6 @@ namespace InstallerUI
             {
                 ErrorMessage = "The installer did not report an error message. The log tells what went wrong.";
             }
-            LogName = logName;
             LogPath = logPath;
         }
 
@@ -41,12 +39,6 @@ namespace InstallerUI
         {
             get { return errorCode; }
             set { SetProperty(ref errorCode, value); }
-        }
-
-        public string LogName
-        {
-            get { return logName; }
-            set { SetProperty(ref logName, value); }
         }
 
         public string LogPath

@@ -19,7 +19,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
 
 		private static readonly ISerializer serializer = new JsonSerializer();
 		private readonly InterProcessConfig config;
-		private const string serviceName = "Dordetec.Dranetra.Devices.BaaderSteelDrive.ZeroMQ.Supervisor";
+		internal const string serviceName = "Dordetec.Dranetra.Devices.BaaderSteelDrive.ZeroMQ.Supervisor";
 		private readonly DealerSocket dealerSocket;
 		private readonly SubscriberSocket subSocket;
 		private readonly NetMQPoller poller;

@@ -15,16 +15,10 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
     /// </summary>
     public static class Program
     {
-        // The name 012 ZeroMQObject.BootUpServer starts.
-        public const string ServiceName = "Dordetec.Dranetra.Devices.BaaderSteelDrive.ZeroMQ.Supervisor";
-
         private static readonly ILogger logger = new Logger("SupervisorProgram");
 
         public static int Main(string[] args)
         {
-            AppDomain.CurrentDomain.UnhandledException +=
-                (s, e) => logger.Critical("Unhandled: " + ((Exception)e.ExceptionObject).GetFlatFullInfo("\n"));
-
             if (OperatingSystem.IsWindows() && !Environment.UserInteractive)
             {
                 RunService();
@@ -65,7 +59,8 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
 
             public SupervisorService()
             {
-                ServiceName = Program.ServiceName;
+                // The name that 012 ZeroMQObject.BootUpServer starts.
+                ServiceName = Client.ZeroMQObject.serviceName;
             }
 
             protected override void OnStart(string[] args) => supervisor = new Supervisor(Stop);

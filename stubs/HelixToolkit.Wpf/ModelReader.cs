@@ -2,19 +2,11 @@
 using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using System.Windows.Threading;
 
 namespace HelixToolkit.Wpf
 {
     public abstract class ModelReader
     {
-        protected ModelReader(Dispatcher dispatcher = null)
-        {
-            Dispatcher = dispatcher;
-        }
-
-        public Dispatcher Dispatcher { get; }
-
         public abstract Model3DGroup Read(Stream s);
 
         protected static GeometryModel3D CreateModel(MeshGeometry3D mesh)

@@ -3,17 +3,12 @@
 using System.IO;
 using System.Text;
 using System.Windows.Media.Media3D;
-using System.Windows.Threading;
 
 namespace HelixToolkit.Wpf
 {
     public class StudioReader : ModelReader
     {
         private const ushort Main = 0x4D4D, Editor = 0x3D3D, NamedObject = 0x4000, TriMesh = 0x4100, Vertices = 0x4110, Faces = 0x4120;
-
-        public StudioReader() { }
-
-        public StudioReader(Dispatcher dispatcher) : base(dispatcher) { }
 
         public override Model3DGroup Read(Stream s)
         {

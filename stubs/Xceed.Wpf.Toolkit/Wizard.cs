@@ -1,6 +1,7 @@
 // Stand-in for Xceed.Wpf.Toolkit.Wizard: shows its WizardPages one at a time with Back, Next and Finish
-// buttons. Leaving a page raises its Leave event; Finish raises Leave on the last page, then Finish, and then
-// closes the parent window with DialogResult true unless a Finish handler has already closed it.
+// buttons; Finish is offered on the last page while its CanFinish holds. Leaving a page raises its Leave
+// event; Finish raises Leave on the last page, then Finish, and then closes the parent window with
+// DialogResult true unless a Finish handler has already closed it.
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -35,7 +36,7 @@ namespace Xceed.Wpf.Toolkit
             Template = BuildTemplate();
             CommandBindings.Add(new CommandBinding(NavigationCommands.NextPage, (s, e) => Move(1), (s, e) => e.CanExecute = Index + 1 < Pages.Length));
             CommandBindings.Add(new CommandBinding(NavigationCommands.PreviousPage, (s, e) => Move(-1), (s, e) => e.CanExecute = Index > 0));
-            CommandBindings.Add(new CommandBinding(FinishCommand, (s, e) => OnFinish(), (s, e) => e.CanExecute = Pages.Length > 0 && Index == Pages.Length - 1));
+            CommandBindings.Add(new CommandBinding(FinishCommand, (s, e) => OnFinish(), (s, e) => e.CanExecute = Pages.Length > 0 && Index == Pages.Length - 1 && CurrentPage.CanFinish));
             Loaded += (s, e) => { if (CurrentPage == null && Pages.Length > 0) Show(Pages[0]); };
         }
 
@@ -52,7 +53,6 @@ namespace Xceed.Wpf.Toolkit
         private void Show(WizardPage page)
         {
             CurrentPage = page;
-            page.RaiseEvent(new RoutedEventArgs(WizardPage.EnterEvent, page));
             CommandManager.InvalidateRequerySuggested();
         }
 

@@ -108,8 +108,7 @@ namespace Ascom.Tests
             }
         }
 
-        // The Supervisor kills its hosts by process name, which Linux cuts to 15 characters, so a
-        // host started from this fixture's folder can outlive it.
+        // A host started from this fixture's folder outlives a Supervisor that had to be killed.
         private void KillLeftHosts()
         {
             foreach (string dir in Directory.GetDirectories("/proc"))

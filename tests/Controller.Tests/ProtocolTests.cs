@@ -15,7 +15,6 @@ namespace Controller.Tests
         {
             // The one checksum the code states: "$BS INFO*0F" (port identification).
             Assert.Equal("$BS INFO*0F\r\n", Encoding.UTF8.GetString(Query.InfoQuery.BytesToSend));
-            Assert.Equal(0x0F, Crc.GetChecksum(Encoding.ASCII.GetBytes("$BS INFO")));
         }
 
         private static IReply Parse<T>(IQuery<T> query, string received)

@@ -20,7 +20,6 @@ namespace Devices.Tests
             Assert.True(position < Length.Zero);
             Assert.True(Length.Zero <= default(Length));
             Assert.False(Length.FromMicrons(1) <= Length.Zero);
-            Assert.Equal(Length.FromMicrons(50), Length.FromMicrons(150) - Length.FromMicrons(100));
         }
 
         [Fact]

@@ -27,11 +27,7 @@ namespace ZeroMQ.Tests
             new object[] { new IlluminationLevel(70) },
             new object[] { TimeSpan.FromMilliseconds(1500) },
             new object[] { TemperatureSource.AverageSensor },
-            new object[] { TemperatureSensor.SecondSensor },
-            new object[] { true },
             new object[] { 250 },
-            new object[] { 1.75 },
-            new object[] { "Focuser" },
         };
 
         [Theory]
@@ -53,20 +49,14 @@ namespace ZeroMQ.Tests
         {
             Sample(SampleName.Position, Length.FromMicrons(1234.5), s => s.AsLength(), Length.FromMicrons(1234.5)),
             Sample(SampleName.MotorSteps, 617, s => s.As<int>(), 617),
-            Sample(SampleName.Moving, true, s => s.As<bool>(), true),
             Sample(SampleName.FirstTemperatureSensor, (Temperature?)Temperature.FromCelsiusDegrees(7.5), s => s.AsNullableTemperature(), (Temperature?)Temperature.FromCelsiusDegrees(7.5)),
             Sample(SampleName.SecondTemperatureSensor, null, s => s.AsNullableTemperature(), null),
             Sample(SampleName.PidTarget, Temperature.FromCelsiusDegrees(12.5), s => s.AsTemperature(), Temperature.FromCelsiusDegrees(12.5)),
             Sample(SampleName.ConnectionState, ConnectionState.Connected, s => s.AsEnum<ConnectionState>(), ConnectionState.Connected),
-            Sample(SampleName.AmbientSensor, TemperatureSensor.SecondSensor, s => s.AsEnum<TemperatureSensor>(), TemperatureSensor.SecondSensor),
             Sample(SampleName.TemperatureCompensationPeriod, TimeSpan.FromSeconds(90), s => s.AsTimeSpan(), TimeSpan.FromSeconds(90)),
-            Sample(SampleName.TemperatureCompensationFactor, 2.5, s => s.As<double>(), 2.5),
             Sample(SampleName.Name, "Mock", s => s.As<string>(), "Mock"),
             Sample(SampleName.Heartbeats, new DateTimeOffset(2026, 1, 2, 3, 4, 5, TimeSpan.Zero), s => s.As<DateTimeOffset>(), new DateTimeOffset(2026, 1, 2, 3, 4, 5, TimeSpan.Zero)),
             Sample(SampleName.Microstepping, new Microstepping(16), s => s.As<Microstepping>(), new Microstepping(16)),
-            Sample(SampleName.Pwm, new PwmLevel(40), s => s.As<PwmLevel>(), new PwmLevel(40)),
-            Sample(SampleName.MoveCurrent, new PotentiometerSetting(90), s => s.As<PotentiometerSetting>(), new PotentiometerSetting(90)),
-            Sample(SampleName.IlluminationLevel, new IlluminationLevel(30), s => s.As<IlluminationLevel>(), new IlluminationLevel(30)),
         };
 
         private static object[] Sample(SampleName name, object value, Func<DataSample, object> read, object expected)

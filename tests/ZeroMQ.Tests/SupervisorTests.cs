@@ -93,6 +93,24 @@ namespace ZeroMQ.Tests
         }
 
         [Fact]
+        public async Task Supervisor_stopped_by_SIGTERM_kills_its_host()
+        {
+            using (var run = new ProcessRun(23140))
+            {
+                var (_, client) = run.Client("HOST_virtual3");
+                await client.ConnectAsync();
+                var host = Assert.Single(ProcessRun.Hosts());
+
+                using (var kill = Process.Start("kill", new[] { "-TERM", run.Supervisor.Id.ToString() }))
+                    ProcessRun.AssertExits(kill, 5);
+
+                ProcessRun.AssertExits(run.Supervisor, 15);
+                Assert.Equal(0, run.Supervisor.ExitCode);
+                ProcessRun.AssertExits(host, 5);
+            }
+        }
+
+        [Fact]
         public async Task Register_fails_when_the_host_never_reports_created()
         {
             // A "host" that exits at once: the connect timeout must fail the waiting Register.

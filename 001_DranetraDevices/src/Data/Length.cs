@@ -27,8 +27,6 @@ namespace Dranetra.Data
 
         public static Length operator +( Length a, Length b ) => new Length( a.microns + b.microns );
 
-        public static Length operator -( Length a, Length b ) => new Length( a.microns - b.microns );
-
         public static Length operator *( Length a, double factor ) => new Length( a.microns * factor );
 
         public static double operator /( Length a, Length b ) => a.microns / b.microns;

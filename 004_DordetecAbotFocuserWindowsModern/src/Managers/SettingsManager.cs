@@ -16,7 +16,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Managers
     /// </summary>
     public static class SettingsManager
     {
-        public static readonly string ConfigFolder =
+        private static readonly string ConfigFolder =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SteelGo II", "configs");
 
         private static readonly ConditionalWeakTable<Settings, string> paths = new ConditionalWeakTable<Settings, string>();

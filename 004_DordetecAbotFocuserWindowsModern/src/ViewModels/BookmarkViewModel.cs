@@ -7,25 +7,14 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
     /// </summary>
     public class BookmarkViewModel : ReactiveObject
     {
-        private double position;
-        private string description;
-
         public BookmarkViewModel(double position, string description)
         {
-            this.position = position;
-            this.description = description;
+            Position = position;
+            Description = description;
         }
 
-        public double Position
-        {
-            get => position;
-            set => this.RaiseAndSetIfChanged(ref position, value);
-        }
+        public double Position { get; }
 
-        public string Description
-        {
-            get => description;
-            set => this.RaiseAndSetIfChanged(ref description, value);
-        }
+        public string Description { get; }
     }
 }

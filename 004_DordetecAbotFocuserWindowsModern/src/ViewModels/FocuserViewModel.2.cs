@@ -757,7 +757,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                      {
                          // Export asks the device for its settings before showing the save dialog,
                          // so a failed read means no dialog appears.
-                         var result = await ExecuteFocuserCommandAsync((f) => f.ExportSettingsAsync(), nameof(Export));
+                         var result = await ExecuteFocuserCommandAsync((f) => f.ExportSettingsAsync(), nameof(Export), false);
                          var json = JsonConvert.SerializeObject(result, Formatting.Indented);
                          var filter = "Steel Drive Settings|*.sdis";
                          var dialog = new Microsoft.Win32.SaveFileDialog();

@@ -1,5 +1,7 @@
 using System;
+using Dordetec.Abot.Focuser.Windows.Modern.Managers;
 using Dordetec.Abot.Focuser.Windows.Modern.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -51,9 +53,16 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Views
             }
         }
 
+        /// <summary>
+        /// The bookmarks window's Save closes it with true; the settings holding the bookmarks are
+        /// then saved.
+        /// </summary>
         private void OpenBookmarks_Click(object sender, RoutedEventArgs e)
         {
-            new Windows.BookmarksWindow().ShowDialog();
+            if (new Windows.BookmarksWindow().ShowDialog() == true)
+            {
+                SettingsManager.SaveConfig(((FocuserViewModel)DataContext).Settings, false, Locator.Provider.GetService<EventAggregator>());
+            }
         }
     }
 }

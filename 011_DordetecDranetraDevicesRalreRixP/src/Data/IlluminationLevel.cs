@@ -21,10 +21,6 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Data
 
         public override int GetHashCode() => Percent;
 
-        public static bool operator ==(IlluminationLevel a, IlluminationLevel b) => a.Equals(b);
-
-        public static bool operator !=(IlluminationLevel a, IlluminationLevel b) => !a.Equals(b);
-
         public override string ToString() => Percent.ToString(CultureInfo.CurrentCulture) + "%";
     }
 }

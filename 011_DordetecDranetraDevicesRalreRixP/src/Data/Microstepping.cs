@@ -36,10 +36,6 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Data
 
         public override int GetHashCode() => Value;
 
-        public static bool operator ==(Microstepping a, Microstepping b) => a.Equals(b);
-
-        public static bool operator !=(Microstepping a, Microstepping b) => !a.Equals(b);
-
         public override string ToString() => Value.ToString(CultureInfo.CurrentCulture);
     }
 }

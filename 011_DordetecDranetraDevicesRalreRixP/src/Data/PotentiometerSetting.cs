@@ -22,10 +22,6 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Data
 
         public override int GetHashCode() => Value;
 
-        public static bool operator ==(PotentiometerSetting a, PotentiometerSetting b) => a.Equals(b);
-
-        public static bool operator !=(PotentiometerSetting a, PotentiometerSetting b) => !a.Equals(b);
-
         public override string ToString() => Value.ToString(CultureInfo.CurrentCulture);
     }
 }

@@ -54,7 +54,5 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Data
             MovementSource = movementSource;
             RawLine = rawLine;
         }
-
-        public override string ToString() => RawLine;
     }
 }

@@ -9,8 +9,6 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Data
     /// </summary>
     public class SteelDriveControllerConfig : ConfigurationSection
     {
-        public const string SectionName = "steelDriveControllerConfig";
-
         public override bool IsReadOnly() => false;
 
         [ConfigurationProperty("bucketDrops", DefaultValue = 5)]

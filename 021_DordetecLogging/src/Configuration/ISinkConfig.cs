@@ -16,12 +16,10 @@ namespace Dordetec.Logging.Configuration
     }
 
     /// <summary>
-    /// A level threshold for the senders that start with Sender.
+    /// A level threshold for the senders it matches.
     /// </summary>
     public interface IVerbosityFilter
     {
-        string Sender { get; }
-
         EventLevel Level { get; }
 
         bool Matches(string sender);

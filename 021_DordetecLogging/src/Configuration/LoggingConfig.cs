@@ -10,7 +10,7 @@ namespace Dordetec.Logging.Configuration
     /// </summary>
     public class LoggingConfig : ConfigurationSection
     {
-        [ConfigurationProperty("machineId")]
+        [ConfigurationProperty("machineId", DefaultValue = "00000000-0000-0000-0000-000000000000")]
         public Guid MachineId
         {
             get { return (Guid)this["machineId"]; }

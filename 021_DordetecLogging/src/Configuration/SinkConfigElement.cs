@@ -56,16 +56,6 @@ namespace Dordetec.Logging.Configuration
         {
             return ((VerbosityFilterElement)element).Sender;
         }
-
-        public void Add(VerbosityFilterElement element)
-        {
-            BaseAdd(element);
-        }
-
-        public override bool IsReadOnly()
-        {
-            return false;
-        }
     }
 
     public class VerbosityFilterElement : ConfigurationElement, IVerbosityFilter
@@ -89,12 +79,7 @@ namespace Dordetec.Logging.Configuration
         /// </summary>
         public bool Matches(string sender)
         {
-            return sender != null && sender.StartsWith(Sender, StringComparison.Ordinal);
-        }
-
-        public override bool IsReadOnly()
-        {
-            return false;
+            return sender.StartsWith(Sender, StringComparison.Ordinal);
         }
     }
 }

@@ -4,18 +4,14 @@ namespace ASCOM.Utilities
 {
     public class KeyValuePair
     {
-        public KeyValuePair()
-        {
-        }
-
         public KeyValuePair(string key, string value)
         {
             Key = key;
             Value = value;
         }
 
-        public string Key { get; set; }
+        public string Key { get; }
 
-        public string Value { get; set; }
+        public string Value { get; }
     }
 }

@@ -1,14 +1,12 @@
 // Stand-in for FirstFloor.ModernUI.Presentation.AppearanceManager: swaps the theme resource dictionary
 // in the application resources and publishes the accent colour as the "AccentColor"/"Accent" resources.
 using System;
-using System.ComponentModel;
-using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
 namespace FirstFloor.ModernUI.Presentation
 {
-    public class AppearanceManager : INotifyPropertyChanged
+    public class AppearanceManager
     {
         public static readonly Uri LightThemeSource = new Uri("/FirstFloor.ModernUI;component/Assets/ModernUI.Light.xaml", UriKind.Relative);
         public static readonly Uri DarkThemeSource = new Uri("/FirstFloor.ModernUI;component/Assets/ModernUI.Dark.xaml", UriKind.Relative);
@@ -18,8 +16,6 @@ namespace FirstFloor.ModernUI.Presentation
         private ResourceDictionary theme;
         private Uri themeSource;
         private Color accentColor;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public Uri ThemeSource
         {
@@ -33,7 +29,6 @@ namespace FirstFloor.ModernUI.Presentation
                 resources.Add(next);
                 theme = next;
                 themeSource = value;
-                OnPropertyChanged(nameof(ThemeSource));
             }
         }
 
@@ -45,10 +40,7 @@ namespace FirstFloor.ModernUI.Presentation
                 accentColor = value;
                 Application.Current.Resources["AccentColor"] = value;
                 Application.Current.Resources["Accent"] = new SolidColorBrush(value);
-                OnPropertyChanged(nameof(AccentColor));
             }
         }
-
-        private void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
 }

@@ -19,10 +19,6 @@ namespace Microsoft.Practices.Prism.Commands
 
         public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
         {
-            if (executeMethod == null || canExecuteMethod == null)
-            {
-                throw new ArgumentNullException(executeMethod == null ? nameof(executeMethod) : nameof(canExecuteMethod));
-            }
             this.executeMethod = executeMethod;
             this.canExecuteMethod = canExecuteMethod;
         }
