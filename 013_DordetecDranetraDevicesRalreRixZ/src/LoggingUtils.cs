@@ -40,7 +40,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
             cfg.ConsoleSink.Enabled = false;
 
             cfg.FileSink.TextFormatter.FullInfo = false;
-            cfg.FileSink.TextFormatter.VerbosityThreshold = Logging.Interfaces.EventLevel.Info;
+            cfg.FileSink.TextFormatter.VerbosityThreshold = Logging.Interfaces.EventLevel.Informational;
             cfg.FileSink.RollSizeKB = 10240;
             cfg.FileSink.MaxArchivedFiles = 5;
             cfg.FileSink.TextFormatter.DateTimeFormat = "o";

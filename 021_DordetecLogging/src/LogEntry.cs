@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dordetec.Logging.Interfaces;
-using Newtonsoft.Json;
 
 namespace Dordetec.Logging
 {
@@ -26,15 +25,7 @@ namespace Dordetec.Logging
         }
 
         public DateTimeOffset Timestamp { get; }
-        [JsonIgnore]
         public EventLevel Level { get; }
-
-        /// <summary>
-        /// The level in JSON, named as ToString names it (and the topic): Informational, never the
-        /// alias Info.
-        /// </summary>
-        [JsonProperty("Level")]
-        private string LevelName => Level.ToString();
 
         public string Sender { get; }
         public string Message { get; }

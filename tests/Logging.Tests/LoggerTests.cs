@@ -81,7 +81,7 @@ namespace Logging.Tests
             var config = TestConfig.Load(out directory);
 
             config.ConsoleSink.Enabled = false;
-            config.FileSink.TextFormatter.VerbosityThreshold = EventLevel.Info;
+            config.FileSink.TextFormatter.VerbosityThreshold = EventLevel.Informational;
             config.FileSink.FileName = Path.Combine(directory, "edited.txt");
 
             var console = TestConfig.CaptureConsole(() =>

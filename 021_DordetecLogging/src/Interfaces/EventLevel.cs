@@ -10,10 +10,6 @@ namespace Dordetec.Logging.Interfaces
         Informational = 1,
         Warning = 2,
         Error = 3,
-        Critical = 4,
-        /// <summary>
-        /// Another name for Informational.
-        /// </summary>
-        Info = Informational
+        Critical = 4
     }
 }
