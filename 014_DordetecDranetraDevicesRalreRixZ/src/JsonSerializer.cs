@@ -1,5 +1,7 @@
+using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
 
 namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data
 {
@@ -14,6 +16,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data
                 Formatting = Formatting.None,
                 TypeNameHandling = TypeNameHandling.All,
                 DateParseHandling = DateParseHandling.DateTimeOffset,
+                SerializationBinder = new CoreLibraryBinder(),
             };
             jsonSettings.Converters.Add(new StringEnumConverter());
         }
@@ -26,6 +29,20 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data
         public byte[] Serialize(object o)
         {
             return JsonConvert.SerializeObject(o, jsonSettings).GetBytes();
+        }
+
+        /// <summary>
+        /// Writes the core library as "mscorlib", the name both .NET Framework and .NET resolve;
+        /// .NET's own "System.Private.CoreLib" does not resolve on .NET Framework or Mono.
+        /// </summary>
+        private class CoreLibraryBinder : DefaultSerializationBinder
+        {
+            public override void BindToName(Type serializedType, out string assemblyName, out string typeName)
+            {
+                base.BindToName(serializedType, out assemblyName, out typeName);
+                assemblyName = assemblyName.Replace("System.Private.CoreLib", "mscorlib");
+                typeName = typeName.Replace("System.Private.CoreLib", "mscorlib");
+            }
         }
     }
 }

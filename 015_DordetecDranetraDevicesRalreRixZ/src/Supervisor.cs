@@ -206,8 +206,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                     foreach (var awaiter in kvp.Value.Awaiters) SendFailure(awaiter.Message, awaiter.Command,
                         $"Connect timed out {interProcessConfig.RegisterTimeout}");
 
-                    processUtils.KillHost(kvp.Value);
-                    hosts.Remove(kvp.Key);
+                    RemoveHost(kvp.Key);
                 }
 
                 // A restarted host that does not report HostCreated within RegisterTimeout is
@@ -217,8 +216,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                                             interProcessConfig.RegisterTimeout).ToList();
                 foreach (var kvp in toRemove)
                 {
-                    processUtils.KillHost(kvp.Value);
-                    hosts.Remove(kvp.Key);
+                    RemoveHost(kvp.Key);
                 }
             }
         }

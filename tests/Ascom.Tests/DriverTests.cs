@@ -1,7 +1,14 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using ASCOM;
+using Dordetec.ControlPatterns.Primitives;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
+using Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client;
+using Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data;
+using Dordetec.Logging;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,6 +49,28 @@ namespace Ascom.Tests
             driver.Move(target);
 
             Assert.True(Wait.Until(() => driver.Position == target && !driver.IsMoving, Timeout), $"position {driver.Position}");
+        }
+
+        [Fact]
+        public async Task ReadsTheExportReplyAndMovementLogsTheHostWrites()
+        {
+            // The driver's client stack, built as BaseFocuser builds it, in this net48 process.
+            var ipc = ConfigLoader.LoadFromDefaultConfig<InterProcessConfig>("interProcessConfig");
+            var controllerConfig = ConfigLoader.LoadFromDefaultConfig<SteelDriveControllerConfig>("steelDriveControllerConfig");
+            using (var mq = new ZeroMQObject("HOST_" + SupervisorFixture.Port, new Logger("ZeroMQObject"), ipc))
+            {
+                var client = new ZeroMQFocuserClient(mq, controllerConfig, ipc, new Logger("ZeroMQFocuserClient"));
+                await client.ConnectAsync();
+                Task<MovementLog> log = client.MovementLogsSequence.FirstAsync().Timeout(Timeout).ToTask();
+
+                var settings = await client.ExportSettingsAsync();
+                Assert.Contains("NAME", settings.Keys);
+
+                Assert.True(Wait.Until(() => driver.MaxStep > 0 && !driver.IsMoving, Timeout));
+                driver.Move(driver.Position + 200);
+                await log;
+                await client.DisconnectAsync();
+            }
         }
 
         [Fact]

@@ -125,6 +125,10 @@ namespace ZeroMQ.Tests
                 var e = await Assert.ThrowsAnyAsync<Exception>(() => client.ConnectAsync());
                 Assert.Contains("Connect timed out", e.Message);
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
+
+                // The timed-out host is gone, so with no host left the Supervisor ends by itself.
+                ProcessRun.AssertExits(run.Supervisor, 15);
+                Assert.Equal(0, run.Supervisor.ExitCode);
             }
 
             File.Delete(fakeHost);

@@ -824,6 +824,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                      // Each position change is recorded with the current local time as an OLE
                      // Automation date, the x value for the position plot.
                      Position40mmData.Add(new DataPoint(DateTime.Now.ToOADate(), p));
+                     Model?.SetPosition(p);
                  })
 
             );

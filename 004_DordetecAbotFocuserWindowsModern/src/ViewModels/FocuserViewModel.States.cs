@@ -41,12 +41,17 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// <summary>
         /// Reads the connection and safe state from the focuser, so the flags match the device after
         /// a command, whether it succeeded or not. Without a focuser the state is Disconnected.
+        /// While the streams are unbound (after a Disconnect) the connection flags are left as
+        /// PerformDisconnect set them: the client reports Disconnected only a while later.
         /// </summary>
         public Task TryUpdateStates()
         {
             var focuser = selected.Plugin?.Focuser;
-            ConnectionState = focuser?.ConnectionState ?? ConnectionState.Disconnected;
-            IsConnected = ConnectionState == ConnectionState.Connected;
+            if (focuser == null || dataStreamDisposable != null)
+            {
+                ConnectionState = focuser?.ConnectionState ?? ConnectionState.Disconnected;
+                IsConnected = ConnectionState == ConnectionState.Connected;
+            }
             IsInSafeState = focuser?.IsInSafeState ?? false;
             return Task.CompletedTask;
         }
