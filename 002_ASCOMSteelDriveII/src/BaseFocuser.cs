@@ -110,6 +110,9 @@ namespace ASCOM.SteelDriveII
                     var steelDriveControllerConfig = ConfigLoader.LoadFromDefaultConfig<SteelDriveControllerConfig>("steelDriveControllerConfig");
 
                     logger.Info($"Creating stack on {ComPort}");
+                    // The stack of an earlier connect is released before it is replaced.
+                    focuser?.Dispose();
+                    zeroMQObject?.Dispose();
                     zeroMQObject = new ZeroMQObject($"HOST_{ComPort}", new Logger("ZeroMQObject"), interprocessConfig);
                     focuser = new ZeroMQFocuserClient(zeroMQObject, steelDriveControllerConfig, interprocessConfig, new Logger("ZeroMQFocuserClient"));
                     logger.Info($"Connecting");
@@ -174,7 +177,7 @@ namespace ASCOM.SteelDriveII
 
         public bool TempCompAvailable => true;
 
-        public double Temperature => focuser.AverageTemperatureSubject.FirstAsync().Wait()?.CelsiusDegrees ?? 0d;
+        public double Temperature => focuser?.AverageTemperatureSubject.FirstAsync().Wait()?.CelsiusDegrees ?? 0d;
         #endregion
 
         #region private methods
@@ -187,7 +190,9 @@ namespace ASCOM.SteelDriveII
             }
             catch (Exception e)
             {
-                logger.Warning($"Could not manually load assembly {assemblyName}. {e.Message}");
+                // The constructor loads the assemblies before the logger exists, so such a
+                // failure is not logged there.
+                logger?.Warning($"Could not manually load assembly {assemblyName}. {e.Message}");
             }
         }
 

@@ -39,6 +39,7 @@ namespace Dordetec.Abot.Focuser.Windows.ASCOM.ViewModels
         private bool? temperatureCompensation;
         private bool? temperatureCompensationAvailable;
         private CompositeDisposable disposable;
+        private readonly object pollingLock = new object();
 
         public FocuserViewModel()
         {
@@ -126,29 +127,42 @@ namespace Dordetec.Abot.Focuser.Windows.ASCOM.ViewModels
                     }
 
                     // The first tick fires at once, then every 500 ms. Ticks run on the default Rx
-                    // scheduler, not the UI thread.
-                    disposable = new CompositeDisposable
-                    (
-                        Observable.Timer(DateTimeOffset.Now, TimeSpan.FromMilliseconds(500))
-                        .Subscribe(x =>
-                        {
-                            Position = focuser.Position;
-                            Temperature = focuser.Temperature;
-                            IsMoving = focuser.IsMoving;
-                            HasLink = focuser.Link;
-                            TemperatureCompensation = focuser.TempComp;
-                        })
-                    );
+                    // scheduler, not the UI thread. A read that throws, such as a member the driver
+                    // does not implement or a lost link, leaves its property as it was until a
+                    // later tick reads it.
+                    lock (pollingLock)
+                    {
+                        disposable = new CompositeDisposable
+                        (
+                            Observable.Timer(DateTimeOffset.Now, TimeSpan.FromMilliseconds(500))
+                            .Subscribe(x =>
+                            {
+                                lock (pollingLock)
+                                {
+                                    // A tick that waited for a disconnect leaves the cleared values.
+                                    if (disposable == null) return;
+                                    Poll(() => Position = focuser.Position);
+                                    Poll(() => Temperature = focuser.Temperature);
+                                    Poll(() => IsMoving = focuser.IsMoving);
+                                    Poll(() => HasLink = focuser.Link);
+                                    Poll(() => TemperatureCompensation = focuser.TempComp);
+                                }
+                            })
+                        );
+                    }
                 }
                 else
                 {
 
-                    // Polling is stopped before the values are cleared, so later ticks cannot fill
-                    // them in again.
-                    if (disposable is not null && !disposable.IsDisposed)
+                    // Polling is stopped before the values are cleared, and a tick still running
+                    // is waited for, so no tick can fill them in again.
+                    lock (pollingLock)
                     {
-                        disposable.Dispose();
-                        disposable = null;
+                        if (disposable is not null && !disposable.IsDisposed)
+                        {
+                            disposable.Dispose();
+                            disposable = null;
+                        }
                     }
                     Name = null;
                     IsAbsolute = null;
@@ -185,10 +199,23 @@ namespace Dordetec.Abot.Focuser.Windows.ASCOM.ViewModels
         public int TargetPosition { get; set; }
         public void RefreshRegisterdFocusers()
         {
-            var profile = new Profile();
-            // Each entry is an ASCOM KeyValuePair of ProgID and description. Cast throws if any
-            // element is of another type.
-            RegisteredFocusers = profile.RegisteredDevices("Focuser").Cast<KeyValuePair>().ToList();
+            using (var profile = new Profile())
+            {
+                // Each entry is an ASCOM KeyValuePair of ProgID and description. Cast throws if
+                // any element is of another type.
+                RegisteredFocusers = profile.RegisteredDevices("Focuser").Cast<KeyValuePair>().ToList();
+            }
+        }
+
+        private static void Poll(Action read)
+        {
+            try
+            {
+                read();
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }

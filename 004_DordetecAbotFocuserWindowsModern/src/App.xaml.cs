@@ -175,6 +175,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
                 else
                 {
                     Console.WriteLine("Supported options: " + string.Join("\n", CliOptions.AllOptions));
+                    Environment.Exit(1);
                 }
             }
             else

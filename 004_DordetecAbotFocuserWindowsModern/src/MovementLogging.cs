@@ -15,14 +15,24 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
 
         /// <summary>
         /// File writes run on the task pool to keep the caller's thread free; each log is appended
-        /// as one batch of lines.
+        /// as one batch of lines. A batch that cannot be written (file locked, disk full) is
+        /// dropped, and later logs are still appended.
         /// </summary>
         public static IDisposable SaveToFile(this IObservable<MovementLog> logs, string path)
         {
             return logs
                 .ObserveOn(TaskPoolScheduler.Default)
                 .Select(FormatLog)
-                .Subscribe(lines => File.AppendAllLines(path, lines));
+                .Subscribe(lines =>
+                {
+                    try
+                    {
+                        File.AppendAllLines(path, lines);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                });
         }
 
         /// <summary>

@@ -37,6 +37,14 @@ namespace Dordetec.Abot.EventAggregator
                 IDisposable innerSubscription;
                 lock (this.parent.dictionaryMutex)
                 {
+                    // A stream kept after its last subscriber left is no longer the hub's stream
+                    // for T; it hands the observer on to the current one.
+                    object current;
+                    if (!this.parent.observables.TryGetValue(typeof(T), out current) || current != this)
+                    {
+                        return this.parent.GetEventStream<T>().Subscribe(observer);
+                    }
+
                     this.count++;
                     innerSubscription = this.subject.Subscribe(observer);
                 }
@@ -48,7 +56,8 @@ namespace Dordetec.Abot.EventAggregator
                     {
                         this.count--;
                         // When the last subscriber leaves, the subject is disposed and the entry
-                        // removed, so the next GetEventStream<T> creates a fresh stream.
+                        // removed, so the next GetEventStream<T> or Subscribe on this stream
+                        // creates a fresh stream.
                         if (this.count == 0)
                         {
                             this.subject.Dispose();

@@ -82,8 +82,9 @@ namespace InstallerUI
         private void NavigateToFolder( string path)
         {
             // With .NET Framework's default shell execute, starting a folder path opens that
-            // folder in a file browser window.
-            Start(path);
+            // folder in a file browser window. A folder that was never created is not opened.
+            if (Directory.Exists(path))
+                Start(path);
         }
 
         #endregion

@@ -82,10 +82,9 @@ namespace InstallerUI
 
               //Log Variables
               logVariables.Add("WixBundleLog");
-              // The log name carries the start time with a 12-hour "hh" field and no AM/PM marker.
-              // So two runs twelve hours apart in the same second get the same name, and CopyLogs
-              // appends the second run to the first.
-              installerLog = "SteelGoInstaller_" + (DateTime.Now.ToString("yyyyMMdd_hhmmss")) + "_log.txt";
+              // The log name carries the start time with a 24-hour "HH" field, so runs on the same
+              // day get different names unless they start in the same second.
+              installerLog = "SteelGoInstaller_" + (DateTime.Now.ToString("yyyyMMdd_HHmmss")) + "_log.txt";
               // The combined log lives under the local application data folder in "Temp". CopyLogs
               // writes it, ViewLog opens it in Notepad and SendLog reads it for the mail body, so
               // all three depend on this one path.
@@ -321,12 +320,17 @@ namespace InstallerUI
                   this.LogEvent("PlanComplete", ea);
 
                   // A negative status means planning failed. Apply is then never called, so no
-                  // further apply events follow this plan.
+                  // further apply events follow this plan, and a run without the full UI closes
+                  // here.
                   if (ea.Status >= 0)
                   {
                       // Apply gets the main window handle so that engine prompts, such as
                       // elevation, can be parented to the setup window.
                       this.engine.Apply(this.interactionService.GetMainWindowHandle());
+                  }
+                  else if (bootstrapper.Command.Display != Display.Full)
+                  {
+                      this.interactionService.CloseUIAndExit();
                   }
               };
               bootstrapper.PlanPackageComplete += (_, ea) =>
@@ -1066,15 +1070,14 @@ namespace InstallerUI
                           {
                               content += (reader.ReadLine() + Environment.NewLine);
                           }
-                          // Line breaks are turned into %0D%0A so that the log survives as the
-                          // body of a mailto link. No other characters are escaped, so an "&" or
-                          // "#" in the log cuts the body short.
-                          content = content.Replace("\r\n", "%0D%0A");
+                          // The log is escaped as URI data, line breaks as %0D%0A, so that it
+                          // survives whole as the body of a mailto link, "&", "#" and "%" included.
+                          content = Uri.EscapeDataString(content);
                       }
                   }
                   string reportMail = "bugreport@support.example";
                   string mailSubject = "[SteelGo II] Installer error";
-                  Process.Start("mailto:" + reportMail + "?subject=" + mailSubject + "&body=" + content);
+                  Process.Start("mailto:" + reportMail + "?subject=" + Uri.EscapeDataString(mailSubject) + "&body=" + content);
               }
               catch (Exception ex)
               {

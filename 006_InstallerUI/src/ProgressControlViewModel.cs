@@ -154,7 +154,6 @@ namespace InstallerUI
             bootstrapper.CachePackageComplete += delegate (object _, CachePackageCompleteEventArgs ea)
             {
                 ea.Result = CancelCallback(ea.Result);
-                // currentPackageName is also used by the execute-begin log line.
                 currentPackageName = GetPackageName(data, ea.PackageId);
                 var msg = string.Format("Downloading '{0}' completed", currentPackageName);
                 LogEvent("ProgressCachePackageComplete: " + msg);
@@ -170,7 +169,7 @@ namespace InstallerUI
             {
                 ea.Result = CancelCallback(ea.Result);
                 CurrentPackageInstalled = GetPackageName(data, ea.PackageId);
-                var message = string.Format("{0} installation started", currentPackageName);
+                var message = string.Format("{0} installation started", CurrentPackageInstalled);
                 LogEvent("ProgressExecutePackageBegin: " + message);
                 if (this.isInstallingApp)
                 {
@@ -201,7 +200,7 @@ namespace InstallerUI
             bootstrapper.ExecuteFilesInUse += delegate (object _, ExecuteFilesInUseEventArgs ea)
             {
                 ea.Result = CancelCallback(ea.Result);
-                LogEvent("ProgressExecuteFilesInUse: " + ea.Files.ToString());
+                LogEvent("ProgressExecuteFilesInUse: " + string.Join(", ", ea.Files));
             };
 
             bootstrapper.ExecuteProgress += delegate (object _, ExecuteProgressEventArgs ea)

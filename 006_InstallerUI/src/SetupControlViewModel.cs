@@ -43,10 +43,10 @@ namespace InstallerUI
             InstallPath = Path.Combine(_engine.FormatString("[InstallFolder]"), this._prefix);
 
             // If already installed, use the existing installation path
-            if (SteelGoInstalled)
+            if (SteelGoInstalled && SteelGoPath != null)
             {
                 // InstallDir from the registry replaces the default folder; if that value is
-                // missing, SteelGoPath is null and Path.Combine throws.
+                // missing, the default folder stays.
                 InstallPath = Path.Combine(SteelGoPath, this._prefix);
                 _engine.StringVariables["InstallFolder"] = SteelGoPath;
             }
@@ -222,7 +222,7 @@ namespace InstallerUI
         public void EngineChangeInstallationPath()
         {
             string prevInstallFolder = _engine.StringVariables["InstallFolder"];
-            sfd.FolderBrowserDialog folderBrowserDialog = new sfd.FolderBrowserDialog();
+            using sfd.FolderBrowserDialog folderBrowserDialog = new sfd.FolderBrowserDialog();
             folderBrowserDialog.ShowDialog();
             if (!string.IsNullOrEmpty(folderBrowserDialog.SelectedPath.ToString()))
             {
@@ -396,7 +396,7 @@ namespace InstallerUI
                     SteelGoInstalled = true;
                     SteelGoNotInstalled = false;
                     // InstallDir may be absent, leaving SteelGoPath null even though
-                    // SteelGoInstalled is true.
+                    // SteelGoInstalled is true; the constructor then keeps the default folder.
                     SteelGoPath = (string)key.GetValue("InstallDir");
                 }
                 else
@@ -439,13 +439,13 @@ namespace InstallerUI
             {
                 // Only reached when the platform key is missing; any uninstall entry whose name
                 // contains "ascom" in any case counts as an upgradable install.
-                RegistryKey localMachineKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
+                using RegistryKey localMachineKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
                 string[] uninstKeys = localMachineKey.GetSubKeyNames();
                 foreach (string key in uninstKeys)
                 {
                     if (key.IndexOf("ascom", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        RegistryKey ascom = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + key);
+                        using RegistryKey ascom = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + key);
                         // With several matches, the last one enumerated supplies the version.
                         AscomVersionUpgrade = (string)ascom.GetValue("DisplayVersion");
                         AscomUpgrade = true;
@@ -459,9 +459,9 @@ namespace InstallerUI
             var programFilesX86 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86);
             var programFilesAscom = System.IO.Path.Combine(programFiles, "ASCOM");
             var programFilesX86Ascom = System.IO.Path.Combine(programFilesX86, "ASCOM");
-            // If either Program Files\ASCOM folder is missing, all findings above are discarded
-            // and the platform counts as not installed, including the upgrade case.
-            if (!Directory.Exists(programFilesAscom) || (!Directory.Exists(programFilesX86Ascom)))
+            // If neither Program Files\ASCOM folder exists, all findings above are discarded and
+            // the platform counts as not installed, including the upgrade case.
+            if (!Directory.Exists(programFilesAscom) && (!Directory.Exists(programFilesX86Ascom)))
             {
                 AscomVersion = string.Empty;
                 AscomInstalled = false;

@@ -480,9 +480,10 @@ namespace Dordetec.Dranetra.Devices.RalreRix
 
             await stopTask.ConfigureAwait(false);
             // Polling stops only after the stop has finished, because the stop waits on states
-            // that the updater pushes.
+            // that the updater pushes; the link opened in connect is closed last.
             await updater.DisposeAsync().ConfigureAwait(false);
             updater = null;
+            await communicator.DisconnectAsync(token).ConfigureAwait(false);
         }
 
         #endregion

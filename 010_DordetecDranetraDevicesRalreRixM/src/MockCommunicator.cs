@@ -82,11 +82,12 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 						}
 					throw new Exception("Could not parse message.");
 				}
-				catch (Exception e)
+				catch (Exception e) when (new DeviceErrorReply(e.Message) is T reply)
 				{
 					// Every failure, including unknown commands and bad values, is returned as a
-					// device error reply; the task itself never faults.
-					return (T)(IReply)new DeviceErrorReply(e.Message);
+					// device error reply where the caller's reply type admits one; otherwise the
+					// task faults with the failure itself.
+					return reply;
 				}
 			}, token);
 

@@ -165,18 +165,17 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
                 [SampleName.MovementLogs] = ds =>
                 {
                     // A movement log is the one payload converted to a domain object here, so a
-                    // failed conversion is logged with the sample text before rethrowing; the
-                    // exception message alone does not show the payload.
+                    // failed conversion is logged with the sample text; the exception message
+                    // alone does not show the payload.
                     try
                     {
                         MovementLogs.OnNext(ds.As<MovementLogDto>().ToLog());
                     }
                     catch (Exception e)
                     {
+                        // Not rethrown: an exception leaving the handler would end the
+                        // DataSamples subscription, and with it every later sample.
                         logger.Error($"Cannot deserialize movement log. Sample: {ds}. Type: {ds?.GetType()}. Error:\n{e.Message}");
-                        // Rethrown, so the failure leaves the DataSamples subscription handler
-                        // instead of being swallowed.
-                        throw;
                     }
                 }
             };
@@ -245,9 +244,15 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
         {
             // Blocks until the unregister reply or its timeout. GetResult rethrows the original
             // exception, not an AggregateException, so a failed unregister surfaces from Dispose
-            // before the subscription below is released. Samples still arrive until then.
-            DisconnectAsync().GetAwaiter().GetResult();
-            subscriptions.Dispose();
+            // after the subscription below is released. Samples still arrive until then.
+            try
+            {
+                DisconnectAsync().GetAwaiter().GetResult();
+            }
+            finally
+            {
+                subscriptions.Dispose();
+            }
         }
 
         /// <summary>

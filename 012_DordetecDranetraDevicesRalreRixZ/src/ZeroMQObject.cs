@@ -58,7 +58,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
 				logger.Info("Skipping service boot-up due to the config.");
 				return;
 			}
-			var sc = new System.ServiceProcess.ServiceController(serviceName);
+			using var sc = new System.ServiceProcess.ServiceController(serviceName);
 			var status = sc.Status;
 			logger.Info($"Service status: {status}");
 			switch (status)
@@ -72,8 +72,9 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
 					sc.Continue();
 					goto case System.ServiceProcess.ServiceControllerStatus.StartPending;
 				case System.ServiceProcess.ServiceControllerStatus.StopPending:
-					sc.Start();
-					goto case System.ServiceProcess.ServiceControllerStatus.StartPending;
+					// A service that is still stopping is started once it has stopped.
+					sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, config.ServiceStartTimeout);
+					goto case System.ServiceProcess.ServiceControllerStatus.Stopped;
 				case System.ServiceProcess.ServiceControllerStatus.StartPending:
 				case System.ServiceProcess.ServiceControllerStatus.Running:
 					try

@@ -95,8 +95,8 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 				}
 				else
 				{
-					// Leaves only with a result or on cancellation; read errors, including end of
-					// stream, are logged and the read repeated.
+					// Leaves with a result, on cancellation, or with a read error; only a read
+					// that timed out with no data yet is logged and repeated.
 					while (true)
 					{
 						token.ThrowIfCancellationRequested();
@@ -124,7 +124,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 
 							if (read == 0) throw new Exception("Reached the end of the stream");
 						}
-						catch (Exception e)
+						catch (TimeoutException e)
 						{
 							logger.Verbose("Read failed: " + e.Message);
 						}

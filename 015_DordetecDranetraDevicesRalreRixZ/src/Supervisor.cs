@@ -394,8 +394,8 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                         return;
                     }
 
-                    // Any other command for an unknown host creates an entry in Initial. A later
-                    // non-register command then fails, and the entry stays in the dictionary.
+                    // Any other command for an unknown host creates an entry in Initial. A
+                    // non-register command then fails, and the entry is removed again.
                     host = new HostInfo(hostId);
                     hosts[hostId] = host;
                     // continue processing
@@ -419,6 +419,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
                     else
                     {
                         SendFailure(commandMessage, command, $"Cannot execute {command} while {host.State}.");
+                        RemoveHost(hostId);
                     }
                 }
                 else if (host.State == HostState.Connecting)

@@ -288,6 +288,8 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
 				serialPort.ErrorReceived -= ErrorReceivedHandler;
 				serialPort.Dispose();
 				
+				timer.Dispose();
+				Session = null;
 				successes.Dispose();
 				failures.Dispose();
 				if (bucket is IDisposable)

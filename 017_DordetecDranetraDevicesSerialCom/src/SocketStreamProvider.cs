@@ -37,7 +37,16 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
             token.ThrowIfCancellationRequested();
 
             var socket = new Socket(SocketType.Stream, ProtocolType.IP);
-            await Task.Factory.FromAsync(socket.BeginConnect, socket.EndConnect, endpoint, null).ConfigureAwait(false);
+            try
+            {
+                await Task.Factory.FromAsync(socket.BeginConnect, socket.EndConnect, endpoint, null).ConfigureAwait(false);
+            }
+            catch
+            {
+                // A socket that failed to connect is not handed out, so it is closed here.
+                socket.Dispose();
+                throw;
+            }
 
             // ownsSocket is true, so disposing the stream also closes the socket.
             this.stream = new NetworkStream(socket, true);

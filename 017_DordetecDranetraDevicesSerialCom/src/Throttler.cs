@@ -56,6 +56,10 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
 
         /// <summary>Indicates whether the instance has already been disposed.</summary>
         private bool disposed;
+
+        /// <summary>Cancelled by Dispose, which releases the requests still waiting for their
+        /// signal.</summary>
+        private readonly CancellationTokenSource disposal = new CancellationTokenSource();
         #endregion
 
         /// <summary>Initializes a new instance of the
@@ -157,8 +161,12 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
                 }
 
                 // This blocks a pool thread until Zip sets the signal, which is why the wait runs
-                // inside Task.Run and not on the caller's thread.
-                signal.WaitOne();
+                // inside Task.Run and not on the caller's thread. A request still waiting when the
+                // throttler is disposed fails instead of waiting forever.
+                if (WaitHandle.WaitAny(new[] { signal, disposal.Token.WaitHandle }) == 1) {
+                    signal.Dispose();
+                    throw new ObjectDisposedException(nameof(Throttler<TTrans, TRec>));
+                }
                 return;
             });
 
@@ -224,6 +232,7 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
             if (disposing) {
                 // Disposing the subscription also removes the Elapsed handler that
                 // FromEventPattern attached.
+                disposal.Cancel();
                 subscription.Dispose();
                 timer.Dispose();
             }

@@ -20,13 +20,13 @@ namespace Dordetec.Functional
                 
             if (step > 0)
             {
-                for (var i = start; i <= end; i += step)
-                    yield return i;
+                for (long i = start; i <= end; i += step)
+                    yield return (int)i;
             }
             else
             {
-                for (var i = start; i >= end; i += step)
-                    yield return i;
+                for (long i = start; i >= end; i += step)
+                    yield return (int)i;
             }                
         }
 

@@ -23,15 +23,17 @@ namespace Dordetec.Functional
             bool emitSeed
         )
         {
-            // acc is created once per call, not per enumeration. A second enumeration of the
-            // result therefore continues from the last value of the first, not from seed.
-            var acc = seed;
-            // For example, with [1, 2, 3], seed 0 and addition, this yields 1, 3, 6, or 0, 1, 3, 6
-            // when emitSeed is true.
-            var rest = source.Select(item =>
+            // acc is created per enumeration, so every enumeration of the result starts from
+            // seed. For example, with [1, 2, 3], seed 0 and addition, this yields 1, 3, 6, or
+            // 0, 1, 3, 6 when emitSeed is true.
+            var rest = Enumerable.Repeat(seed, 1).SelectMany(_ =>
             {
-                acc = transition(acc, item);
-                return acc;
+                var acc = seed;
+                return source.Select(item =>
+                {
+                    acc = transition(acc, item);
+                    return acc;
+                });
             });
 
             return emitSeed

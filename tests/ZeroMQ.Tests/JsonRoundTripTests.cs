@@ -105,6 +105,15 @@ namespace ZeroMQ.Tests
             Assert.Equal((false, "no port"), (created.Succeeded, created.Error));
         }
 
+        [Fact]
+        public void A_type_that_no_message_carries_is_refused()
+        {
+            var command = new ExecutingCommand(ExecutingCommandName.ImportSettings, TimeSpan.FromSeconds(1), new System.Text.StringBuilder("NAME"));
+
+            var e = Assert.Throws<Newtonsoft.Json.JsonSerializationException>(() => RoundTrip<ZmqCommand>(command));
+            Assert.Contains("StringBuilder", e.Message);
+        }
+
         [Theory]
         [InlineData("HOST_virtual1/Position", "HOST_virtual1")]
         [InlineData("HOST_/dev/ttyUSB0/Position", "HOST_/dev/ttyUSB0")]

@@ -6,9 +6,14 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Dordetec.Dranetra.Devices.ControlPatterns;
+using Dordetec.Dranetra.Devices.RalreRix.Data;
+using Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client;
 using Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Data;
+using Dordetec.Logging;
 using Dranetra.Data;
 using Dranetra.Devices;
+using NetMQ;
+using NetMQ.Sockets;
 using Xunit;
 
 namespace ZeroMQ.Tests
@@ -40,6 +45,10 @@ namespace ZeroMQ.Tests
                 await ProcessRun.WaitFor(client.MotorStepsSubject, s => s == 5200, 5);
                 await client.MoveToAsync(Length.FromMicrons(10800));
                 await ProcessRun.WaitFor(client.PositionSubject, p => Math.Abs(p.Microns - 10800) < 0.001, 5);
+
+                // A command the device refuses answers with the host's error.
+                var refused = await Assert.ThrowsAnyAsync<Exception>(() => client.MoveToAsync(-1));
+                Assert.StartsWith("Client error:", refused.Message);
 
                 // Stop answers, and the move it stopped answers Overridden.
                 var longMove = client.MoveToAsync(14000);
@@ -79,6 +88,32 @@ namespace ZeroMQ.Tests
                 ProcessRun.AssertExits(restarted, 20);
                 ProcessRun.AssertExits(run.Supervisor, 20);
                 Assert.Equal(0, run.Supervisor.ExitCode);
+            }
+        }
+
+        [Fact]
+        public async Task Client_goes_on_reading_samples_after_a_movement_log_it_cannot_read()
+        {
+            // No Supervisor: the test publishes on the clients' subscription port itself.
+            var config = new InterProcessConfig { RpcPort = 23150, ClientSideSubscriptionPort = 23151, BootUpServer = false };
+            using (var publisher = new PublisherSocket($"@tcp://127.0.0.1:{config.ClientSideSubscriptionPort}"))
+            using (var mq = new ZeroMQObject("HOST_virtual5", new Logger("TestClient"), config))
+            {
+                var client = new ZeroMQFocuserClient(mq, new SteelDriveControllerConfig(), config, new Logger("TestClient"));
+                var steps = ProcessRun.WaitFor(client.MotorStepsSubject, s => s == 77, 10);
+                var serializer = new JsonSerializer();
+                var badLog = serializer.Serialize(new DataSample(SampleName.MovementLogs, new MovementLogDto(DateTimeOffset.UnixEpoch, new[] { "not a row" })));
+                var position = serializer.Serialize(new DataSample(SampleName.MotorSteps, 77));
+
+                // Until the subscription is up, samples are lost: publish both until the steps arrive.
+                while (!steps.IsCompleted)
+                {
+                    publisher.SendMoreFrame("HOST_virtual5/MovementLogs").SendFrame(badLog);
+                    publisher.SendMoreFrame("HOST_virtual5/MotorSteps").SendFrame(position);
+                    await Task.WhenAny(steps, Task.Delay(100));
+                }
+
+                Assert.Equal(77, await steps);
             }
         }
 

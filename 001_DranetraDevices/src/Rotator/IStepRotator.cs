@@ -14,6 +14,9 @@ namespace Dranetra.Devices.Rotator
 
         Task MoveToAsync( int steps );
 
-        Length StepLength { get; }
+        /// <summary>
+        /// The angle of one motor step, which relates Steps to the angle Position.
+        /// </summary>
+        Angle StepAngle { get; }
     }
 }

@@ -284,9 +284,9 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                         mops.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
                         mops.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                         mops.BeginAnimation(Border.OpacityProperty, new DoubleAnimation() { From = 0, To = 1, Duration = TimeSpan.FromMilliseconds(256) });
-                        // Each open adds a BookmarkDialog subscription that is never disposed, so
-                        // earlier subscriptions stay attached after their overlay has closed.
-                        this.BookmarkDialog.Subscribe(__ =>
+                        // Each open adds a BookmarkDialog subscription that ends with the close of
+                        // its own overlay.
+                        this.BookmarkDialog.Take(1).Subscribe(__ =>
                         {
                             var ani = new DoubleAnimation() { From = 1, To = (0), Duration = TimeSpan.FromMilliseconds(256) };
                             // Both elements are removed only after the fade-out finishes, so the
@@ -321,8 +321,8 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                         mops.BeginAnimation(Border.OpacityProperty, new DoubleAnimation() { From = 0, To = 1, Duration = TimeSpan.FromMilliseconds(256) });
                         // This settings and monitoring overlay is also closed by the
                         // BookmarkDialog command, using the same fade-out and removal as the
-                        // bookmark overlay.
-                        this.BookmarkDialog.Subscribe(__ =>
+                        // bookmark overlay, and its subscription ends with that close.
+                        this.BookmarkDialog.Take(1).Subscribe(__ =>
                         {
                             var ani = new DoubleAnimation() { From = 1, To = 0, Duration = TimeSpan.FromMilliseconds(256) };
                             ani.Completed += new EventHandler((___, ____) =>

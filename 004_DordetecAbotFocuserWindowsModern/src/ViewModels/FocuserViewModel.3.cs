@@ -46,19 +46,24 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             // Connect focuser
             await ExecuteFocuserCommandAsync(f => f.ConnectAsync(), "Connect", swallows: false).ConfigureAwait(false);
 
-            // Save preferences
-            var dump = await ExecuteFocuserCommandAsync(f => f.ExportSettingsAsync(), "Connect", swallows: false).ConfigureAwait(false);
-            // A null export leaves the previously stored VariablesDump and the saved config file
-            // unchanged.
-            if (dump != null)
+            try
             {
-                // The dump is assigned before saving so that the saved file contains it.
-                Settings.VariablesDump = dump;
-                SettingsManager.SaveConfig(Settings, false, services.GetService<EventAggregator>());
+                // Save preferences
+                var dump = await ExecuteFocuserCommandAsync(f => f.ExportSettingsAsync(), "Connect", swallows: false).ConfigureAwait(false);
+                // A null export leaves the previously stored VariablesDump and the saved config file
+                // unchanged.
+                if (dump != null)
+                {
+                    // The dump is assigned before saving so that the saved file contains it.
+                    Settings.VariablesDump = dump;
+                    SettingsManager.SaveConfig(Settings, false, services.GetService<EventAggregator>());
+                }
             }
-
-            // Disconnect focuser
-            await ExecuteFocuserCommandAsync(f => f.DisconnectAsync(), "Disconnect", swallows: true).ConfigureAwait(false);
+            finally
+            {
+                // Disconnect focuser, also after a failed export
+                await ExecuteFocuserCommandAsync(f => f.DisconnectAsync(), "Disconnect", swallows: true).ConfigureAwait(false);
+            }
         }
 
         #endregion
@@ -138,8 +143,9 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 
                 #endregion
             }
-            catch
+            catch (Exception e)
             {
+                services.GetService<EventAggregator>().Publish(new Message($"Connection failed: {e.Message}", MessageLevels.Error));
                 // Both state flags are reset so the UI does not show a connection that was never
                 // completed.
                 ConnectionState = ConnectionState.ConnectionError;

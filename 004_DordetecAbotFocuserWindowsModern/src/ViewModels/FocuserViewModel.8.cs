@@ -25,8 +25,10 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             // Throttle saves only after 4 quiet seconds, so a burst of changes gives one save.
             // ObserveOnDispatcher runs the save on the dispatcher thread, since Throttle emits on
             // a timer thread.
-            eventObservable.Throttle(TimeSpan.FromSeconds(4)).DistinctUntilChanged().ObserveOnDispatcher().Subscribe(
-                x => { SettingsManager.SaveConfig(settings, true, services.GetService<EventAggregator>()); });
+            // The subscription is kept so that Dispose detaches it.
+            settingsStreamDisposable = new System.Reactive.Disposables.CompositeDisposable(
+                eventObservable.Throttle(TimeSpan.FromSeconds(4)).DistinctUntilChanged().ObserveOnDispatcher().Subscribe(
+                    x => { SettingsManager.SaveConfig(settings, true, services.GetService<EventAggregator>()); }));
         }
     }
 }

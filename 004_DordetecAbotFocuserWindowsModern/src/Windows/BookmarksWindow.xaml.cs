@@ -133,9 +133,9 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
                 }
                 else if (bookmark.StepsCount != null)
                 {
-                    // In millimetre mode a bookmark with only a step count is given its step value
-                    // unconverted.
-                    focuserViewModel.SelectedPosition = bookmark.StepsCount.Value + compensationPositionSteps;
+                    // In millimetre mode a bookmark with only a step count is converted to
+                    // millimetres by the step length, shift included.
+                    focuserViewModel.SelectedPosition = (bookmark.StepsCount.Value + compensationPositionSteps) * focuserViewModel.StepLength.Millimeters;
                 }
             }
             else
@@ -146,10 +146,10 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
                 }
                 else if (bookmark.PositionMillimeters != null)
                 {
-                    // In step mode a millimetre bookmark keeps its millimetre value, plus the
-                    // shift in millimetres, rounded to a whole number.
+                    // In step mode a millimetre bookmark is divided by the step length, then the
+                    // shift is added and the result rounded to a whole step.
                     focuserViewModel.SelectedPosition =
-                            (int)Math.Round(bookmark.PositionMillimeters.Value + compensationPositionSteps * focuserViewModel.StepLength.Millimeters);
+                            (int)Math.Round(bookmark.PositionMillimeters.Value / focuserViewModel.StepLength.Millimeters + compensationPositionSteps);
                 }
             }
             // The target is clamped to 0 first and then to the top of the travel range, in that

@@ -62,8 +62,8 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.Windows
             {
                 await Locator.Provider.GetService<FocuserViewModel>().Disconnect.Execute();
                 // Disconnect may return before the state changes, so wait for IsConnected to turn
-                // false before marking the wizard disconnected.
-                await Locator.Provider.GetService<FocuserViewModel>().ObservableForProperty(vm => vm.IsConnected).Value().FirstAsync(isConnected => !isConnected);
+                // false, or find it false already, before marking the wizard disconnected.
+                await Locator.Provider.GetService<FocuserViewModel>().WhenAnyValue(vm => vm.IsConnected).FirstAsync(isConnected => !isConnected);
                 ViewModel.IsDisconnected = true;
             }
         }

@@ -62,10 +62,20 @@ namespace Dordetec.Logging.RabbitMQ
                 factory.Password = config.Credentials.Password;
             }
             connection = factory.CreateConnection();
-            channel = connection.CreateModel();
-            // The exchange type and durability must match any existing exchange of that name, or
-            // the broker closes the channel.
-            channel.ExchangeDeclare(config.ExchangeName, ExchangeType.Topic, config.ExchangeDurable);
+            try
+            {
+                channel = connection.CreateModel();
+                // The exchange type and durability must match any existing exchange of that name,
+                // or the broker closes the channel.
+                channel.ExchangeDeclare(config.ExchangeName, ExchangeType.Topic, config.ExchangeDurable);
+            }
+            catch
+            {
+                // A sink that cannot be built does not keep its broker connection open.
+                channel?.Dispose();
+                connection.Dispose();
+                throw;
+            }
 
             topicGetter = Topics.GetTopicGetter(config);
             // AMQP per-message TTL is a string of whole milliseconds. Rounding up keeps a
