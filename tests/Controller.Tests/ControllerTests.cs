@@ -225,14 +225,16 @@ namespace Controller.Tests
         }
 
         [Fact]
-        public async Task DisconnectStopsPolling()
+        public async Task DisconnectStopsPollingAndClosesTheLink()
         {
             using (var rig = await Rig.ConnectedAsync())
             {
                 var c = rig.Controller;
+                Assert.Equal(1, rig.Link.OpenLinks);
                 await c.DisconnectAsync();
 
                 Assert.Equal(ConnectionState.Disconnected, c.ConnectionState);
+                Assert.Equal(0, rig.Link.OpenLinks);
                 await Assert.ThrowsAsync<TimeoutException>(() =>
                     c.Heartbeats.Skip(1).FirstAsync().Timeout(TimeSpan.FromMilliseconds(300)).ToTask());
             }

@@ -2,10 +2,13 @@ using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using System.Threading;
 using System.Threading.Tasks;
 using Dordetec.Dranetra.Devices.RalreRix;
 using Dordetec.Dranetra.Devices.RalreRix.Data;
 using Dordetec.Dranetra.Devices.RalreRix.Mocking;
+using Dordetec.Dranetra.Devices.RalreRix.Protocol;
+using Dordetec.Dranetra.Devices.SerialCommunication.Interfaces;
 using Dordetec.Logging.Interfaces;
 
 namespace Controller.Tests
@@ -19,6 +22,23 @@ namespace Controller.Tests
         public void Critical(string message) { }
     }
 
+    /// <summary>The simulated device, counting the links that are open to it.</summary>
+    internal sealed class CountingLink : IQueryingCommunicator<byte[], byte, IReply>
+    {
+        private readonly MockCommunicator device;
+
+        public CountingLink(MockCommunicator device) => this.device = device;
+
+        public int OpenLinks { get; private set; }
+
+        public Task<T> QueryAsync<T>(byte[] data, BufferParser<byte, T> parser, CancellationToken token) where T : IReply
+            => device.QueryAsync(data, parser, token);
+
+        public Task ConnectAsync(CancellationToken token) { OpenLinks++; return device.ConnectAsync(token); }
+
+        public Task DisconnectAsync(CancellationToken token) { OpenLinks--; return device.DisconnectAsync(token); }
+    }
+
     /// <summary>
     /// The controller on the simulated device, joined as the Host joins them, with short periods.
     /// The waits end on a pool thread: a test that went on on the poller's thread would dispose the
@@ -29,6 +49,8 @@ namespace Controller.Tests
         private static readonly TimeSpan waitLimit = TimeSpan.FromSeconds(10);
 
         public ISteelDriveController Controller { get; }
+
+        public CountingLink Link { get; }
 
         public Rig(int stepsPerSecond = 20000)
         {
@@ -48,7 +70,8 @@ namespace Controller.Tests
             };
             var mockConfig = new MockConfig { StepsPerSecond = stepsPerSecond };
             var logger = new SilentLogger();
-            Controller = new SteelDriveController(config, new MockCommunicator(mockConfig, logger), logger);
+            Link = new CountingLink(new MockCommunicator(mockConfig, logger));
+            Controller = new SteelDriveController(config, Link, logger);
         }
 
         public static async Task<Rig> ConnectedAsync(int stepsPerSecond = 20000)

@@ -6,8 +6,12 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost;
 using Dordetec.Dranetra.Devices.SerialCommunication;
+using Dordetec.Dranetra.Devices.SerialCommunication.Interfaces;
 using Xunit;
+using HostStreamCommunicator = Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost.StreamCommunicator;
+using StreamCommunicator = Dordetec.Dranetra.Devices.SerialCommunication.StreamCommunicator;
 
 namespace Devices.Tests
 {
@@ -78,6 +82,32 @@ namespace Devices.Tests
         }
 
         [Fact]
+        public async Task HostCommunicatorFailsWhenTheStreamEndsAfterTheEcho()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var served = Task.Run(async () =>
+            {
+                using (var client = await listener.AcceptTcpClientAsync())
+                using (var stream = client.GetStream())
+                {
+                    // The echo of the request, then the end of the stream.
+                    var echo = Encoding.ASCII.GetBytes(PtyPair.ReadLine(stream).TrimEnd('\r'));
+                    stream.Write(echo, 0, echo.Length);
+                }
+                listener.Stop();
+            });
+            var provider = new SocketStreamProvider((IPEndPoint)listener.LocalEndpoint);
+            var communicator = new HostStreamCommunicator(provider, new CircularBuffer<byte>(), 64, new RecordingLogger(), new RetrierConfig { MaxTries = 1, Timeout = Bound });
+
+            await communicator.ConnectAsync(CancellationToken.None).WaitAsync(Bound);
+            var query = Task.Run(() => communicator.QueryAsync(Encoding.ASCII.GetBytes("PING\r\n"), LineSession.Parser, CancellationToken.None));
+            var e = await Assert.ThrowsAsync<Exception>(() => query.WaitAsync(Bound));
+            Assert.Equal("Reached the end of the stream", e.Message);
+            await served.WaitAsync(Bound);
+        }
+
+        [Fact]
         public async Task SocketProviderHandsOutOneStreamAtATime()
         {
             var (port, served) = Serve(answer: true);
@@ -88,6 +118,40 @@ namespace Devices.Tests
             await Assert.ThrowsAsync<ArgumentException>(() => provider.ReleaseAsync(new MemoryStream(), CancellationToken.None));
             await provider.ReleaseAsync(stream, CancellationToken.None);
             await served.WaitAsync(Bound);
+        }
+    }
+
+    public class ThrottlerTests
+    {
+        /// <summary>Takes every request and never answers it.</summary>
+        private sealed class SilentCommunicator : ICommunicator<byte[], string>
+        {
+            public readonly TaskCompletionSource<bool> Reached = new TaskCompletionSource<bool>();
+            public void Connect() { }
+            public void Disconnect() { }
+            public Task<string> WriteAwaitReplyAsync(byte[] data, IParser<string> parser)
+            {
+                Reached.TrySetResult(true);
+                return new TaskCompletionSource<string>().Task;
+            }
+
+            public int RequiredCooldown => 10;
+            public void ResetErrors() { }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public async Task DisposeReleasesTheRequestsWaitingForTheirTurn()
+        {
+            var communicator = new SilentCommunicator();
+            var throttler = new Throttler<byte[], string>(communicator, 4, new RecordingLogger(), d => "request", r => r);
+            var first = throttler.WriteAwaitReplyAsync(new byte[0], new LineParser());
+            await communicator.Reached.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            var queued = throttler.WriteAwaitReplyAsync(new byte[0], new LineParser());
+
+            throttler.Dispose();
+
+            await Assert.ThrowsAsync<ObjectDisposedException>(() => queued.WaitAsync(TimeSpan.FromSeconds(5)));
         }
     }
 

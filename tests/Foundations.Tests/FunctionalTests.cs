@@ -56,6 +56,15 @@ namespace Foundations.Tests
         }
 
         [Fact]
+        public void SeededScanStartsEachEnumerationFromTheSeed()
+        {
+            var sums = new[] { 1, 2, 3 }.Scan(0, (acc, x) => acc + x, true);
+
+            Assert.Equal(new[] { 0, 1, 3, 6 }, sums);
+            Assert.Equal(new[] { 0, 1, 3, 6 }, sums);
+        }
+
+        [Fact]
         public void RegexHelpersGiveGroupsOrNone()
         {
             var pattern = new Regex(@"^(?<name>[A-Z]+)=(?<value>\d+)$");

@@ -65,9 +65,15 @@ namespace Foundations.Tests
 
                 // After the last subscriber left, a new stream works again.
                 var again = new System.Collections.Generic.List<string>();
-                using (aggregator.GetEventStream<string>().Subscribe(again.Add))
+                var kept = aggregator.GetEventStream<string>();
+                using (kept.Subscribe(again.Add))
                     aggregator.Publish("two");
                 Assert.Equal(new[] { "two" }, again);
+
+                // So does a stream kept from before, subscribed again.
+                using (kept.Subscribe(again.Add))
+                    aggregator.Publish("three");
+                Assert.Equal(new[] { "two", "three" }, again);
             }
         }
     }
