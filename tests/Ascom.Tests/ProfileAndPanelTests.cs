@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using ASCOM.DeviceInterface;
 using ASCOM.SteelDriveII;
 using ASCOM.Utilities;
 using Dordetec.Abot.Focuser.Windows.ASCOM.ViewModels;
@@ -100,6 +104,67 @@ namespace Ascom.Tests
                 driver.Dispose();
             }
 
+            Assert.Null(viewModel.Position);
+        }
+
+        /// <summary>A driver without temperature, whose position read the test can hold.</summary>
+        private sealed class HeldDriver : IFocuserV3
+        {
+            public readonly ManualResetEventSlim Released = new ManualResetEventSlim(true);
+            public readonly ManualResetEventSlim Reading = new ManualResetEventSlim(false);
+            public readonly ManualResetEventSlim Polled = new ManualResetEventSlim(false);
+            public int At = 10;
+
+            public bool Connected { get; set; }
+            public string Description => "held";
+            public string DriverInfo => "held";
+            public string DriverVersion => "1";
+            public short InterfaceVersion => 3;
+            public string Name => "Held";
+            public ArrayList SupportedActions => new ArrayList();
+            public string Action(string actionName, string actionParameters) => throw new NotImplementedException();
+            public void CommandBlind(string command, bool raw) => throw new NotImplementedException();
+            public bool CommandBool(string command, bool raw) => throw new NotImplementedException();
+            public string CommandString(string command, bool raw) => throw new NotImplementedException();
+            public void SetupDialog() { }
+            public void Dispose() { }
+            public bool Absolute => true;
+            public bool IsMoving => false;
+            public bool Link { get => Connected; set => Connected = value; }
+            public int MaxIncrement => 100;
+            public int MaxStep => 100;
+            public int Position { get { Reading.Set(); Released.Wait(); return At; } }
+            public double StepSize => 1;
+            public bool TempComp { get { Polled.Set(); return false; } set { } }
+            public bool TempCompAvailable => false;
+            public double Temperature => throw new NotImplementedException();
+            public void Halt() { }
+            public void Move(int position) { }
+        }
+
+        [Fact]
+        public void PanelPollingOutlivesAFailingReadAndEndsAtDisconnect()
+        {
+            var driver = new HeldDriver();
+            var viewModel = new FocuserViewModel { Focuser = driver };
+            viewModel.IsConnected = true;
+
+            // The temperature read throws on every tick; the reads after it still run.
+            Assert.True(Wait.Until(() => viewModel.Position == 10 && viewModel.HasLink == true, Timeout));
+            driver.At = 20;
+            Assert.True(Wait.Until(() => viewModel.Position == 20, Timeout), $"panel shows {viewModel.Position}");
+            Assert.Null(viewModel.Temperature);
+
+            // A disconnect while a tick is reading leaves the values cleared.
+            driver.Released.Reset();
+            driver.Reading.Reset();
+            Assert.True(driver.Reading.Wait(Timeout));
+            driver.Polled.Reset();
+            var disconnect = Task.Run(() => viewModel.IsConnected = false);
+            Thread.Sleep(200);
+            driver.Released.Set();
+            Assert.True(driver.Polled.Wait(Timeout));
+            Assert.True(disconnect.Wait(Timeout));
             Assert.Null(viewModel.Position);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Microsoft.Win32;
 using Xunit;
 
 namespace InstallerUI.Tests
@@ -28,6 +29,13 @@ namespace InstallerUI.Tests
             public void CloseUIAndExit() { Closed = true; }
             public void RunOnUIThread(Action body) { body(); }
             public IntPtr GetMainWindowHandle() { return IntPtr.Zero; }
+        }
+
+        static ShellFlowTests()
+        {
+            // Mono keeps the registry in files: these tests get a folder of their own, set before
+            // the first registry read.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "installer-tests-registry"));
         }
 
         private readonly FakeEngine engine = new FakeEngine();
@@ -113,6 +121,50 @@ namespace InstallerUI.Tests
             burn.OnApplyComplete(0, ApplyRestart.None);
 
             Assert.IsType<InstallationSuccessControlViewModel>(shell.CurrentViewModel);
+        }
+
+        [Fact]
+        public void Setup_page_keeps_the_default_folder_when_the_installed_product_names_none()
+        {
+            var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using (machine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
+            using (var product = machine.CreateSubKey(@"SOFTWARE\ExampleVendor\SteelGo II"))
+            {
+                product.SetValue("Version", "0.9");
+            }
+
+            try
+            {
+                Start(LaunchAction.Install, Display.Full, installed: false);
+
+                var page = Assert.IsType<SetupControlViewModel>(shell.CurrentViewModel);
+                Assert.True(page.SteelGoInstalled);
+                Assert.Equal(Path.Combine("/opt/installer-test", @"ExampleVendor\SteelGo II"), page.InstallPath);
+            }
+            finally
+            {
+                machine.DeleteSubKeyTree(@"SOFTWARE\ExampleVendor");
+            }
+        }
+
+        [Fact]
+        public void Uninstall_page_opens_no_folder_that_was_never_created()
+        {
+            Start(LaunchAction.Uninstall, Display.Full, installed: true);
+            var page = Assert.IsType<DeinstallationControlViewModel>(shell.CurrentViewModel);
+            Assert.False(Directory.Exists(page.LogsPath));
+
+            page.NavigateToLogsCommand.Execute(null);
+        }
+
+        [Fact]
+        public void Silent_run_exits_when_planning_fails()
+        {
+            Start(LaunchAction.Uninstall, Display.None, installed: true);
+            burn.OnPlanComplete(InstallFailure);
+
+            Assert.Equal(0, engine.Applied);
+            Assert.True(ui.Closed);
         }
 
         [Fact]
