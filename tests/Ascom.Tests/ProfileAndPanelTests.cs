@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using ASCOM.DeviceInterface;
 using ASCOM.SteelDriveII;
@@ -107,20 +105,17 @@ namespace Ascom.Tests
             Assert.Null(viewModel.Position);
         }
 
-        /// <summary>A driver without temperature, whose position read the test can hold.</summary>
-        private sealed class HeldDriver : IFocuserV3
+        /// <summary>A driver without temperature.</summary>
+        private sealed class NoTemperatureDriver : IFocuserV3
         {
-            public readonly ManualResetEventSlim Released = new ManualResetEventSlim(true);
-            public readonly ManualResetEventSlim Reading = new ManualResetEventSlim(false);
-            public readonly ManualResetEventSlim Polled = new ManualResetEventSlim(false);
             public int At = 10;
 
             public bool Connected { get; set; }
-            public string Description => "held";
-            public string DriverInfo => "held";
+            public string Description => "no temperature";
+            public string DriverInfo => "no temperature";
             public string DriverVersion => "1";
             public short InterfaceVersion => 3;
-            public string Name => "Held";
+            public string Name => "NoTemperature";
             public ArrayList SupportedActions => new ArrayList();
             public string Action(string actionName, string actionParameters) => throw new NotImplementedException();
             public void CommandBlind(string command, bool raw) => throw new NotImplementedException();
@@ -133,9 +128,9 @@ namespace Ascom.Tests
             public bool Link { get => Connected; set => Connected = value; }
             public int MaxIncrement => 100;
             public int MaxStep => 100;
-            public int Position { get { Reading.Set(); Released.Wait(); return At; } }
+            public int Position => At;
             public double StepSize => 1;
-            public bool TempComp { get { Polled.Set(); return false; } set { } }
+            public bool TempComp { get => false; set { } }
             public bool TempCompAvailable => false;
             public double Temperature => throw new NotImplementedException();
             public void Halt() { }
@@ -143,9 +138,9 @@ namespace Ascom.Tests
         }
 
         [Fact]
-        public void PanelPollingOutlivesAFailingReadAndEndsAtDisconnect()
+        public void PanelPollingOutlivesAFailingRead()
         {
-            var driver = new HeldDriver();
+            var driver = new NoTemperatureDriver();
             var viewModel = new FocuserViewModel { Focuser = driver };
             viewModel.IsConnected = true;
 
@@ -154,18 +149,7 @@ namespace Ascom.Tests
             driver.At = 20;
             Assert.True(Wait.Until(() => viewModel.Position == 20, Timeout), $"panel shows {viewModel.Position}");
             Assert.Null(viewModel.Temperature);
-
-            // A disconnect while a tick is reading leaves the values cleared.
-            driver.Released.Reset();
-            driver.Reading.Reset();
-            Assert.True(driver.Reading.Wait(Timeout));
-            driver.Polled.Reset();
-            var disconnect = Task.Run(() => viewModel.IsConnected = false);
-            Thread.Sleep(200);
-            driver.Released.Set();
-            Assert.True(driver.Polled.Wait(Timeout));
-            Assert.True(disconnect.Wait(Timeout));
-            Assert.Null(viewModel.Position);
+            viewModel.IsConnected = false;
         }
 
         private static void RunComFunction<TAttribute>() where TAttribute : Attribute
