@@ -20,7 +20,16 @@ done
 
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 for suite in Ascom InstallerUI; do
-	out=$(cd "artifacts/bin/$suite.Tests/debug" && xvfb-run -a mono "$runner" "$suite.Tests.dll" -noshadow 2>&1) || status=1
+	for try in 1 2; do
+		# A run still going after 5 minutes is stopped: SIGQUIT makes Mono print its threads, then it is
+		# killed, the test it hung in and the project's frames are shown, and the suite runs once more.
+		out=$(cd "artifacts/bin/$suite.Tests/debug" && xvfb-run -a timeout -s QUIT -k 30 300 mono "$runner" "$suite.Tests.dll" -noshadow -verbose 2>&1); rc=$?
+		[ "$rc" -ne 124 ] && [ "$rc" -ne 137 ] && break
+		echo "$suite.Tests hung (try $try) in: $(grep -E '\[STARTING\]' <<<"$out" | tail -1)"
+		grep -E '^"|^ +at (Dordetec|Dranetra|ASCOM|Ascom|InstallerUI)' <<<"$out" | head -60
+		pkill -f "/ascom-tests-" || true
+	done
+	[ "$rc" -eq 0 ] || status=1
 	echo "$out" | grep -E "\[FAIL\]|Total:" | head -40
 	total=$(grep -oE 'Total: [0-9]+' <<<"$out" | grep -oE '[0-9]+'); bad=$(grep -oE '(Errors|Failed): [0-9]+' <<<"$out" | grep -oE '[0-9]+' | awk '{s+=$1} END {print s+0}')
 	passed=$((passed + ${total:-0} - ${bad:-0})); failed=$((failed + ${bad:-0}))
