@@ -22,11 +22,11 @@ runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tool
 for suite in Ascom InstallerUI; do
 	for try in 1 2; do
 		# A run still going after 5 minutes is stopped: SIGQUIT makes Mono print its threads, then it is
-		# killed, the test it hung in and the project's frames are shown, and the suite runs once more.
+		# killed, the step it hung after and the project's frames are shown, and the suite runs once more.
 		# The outer timeout stops an xvfb-run whose X server never came up.
 		out=$(cd "artifacts/bin/$suite.Tests/debug" && timeout -k 30 400 xvfb-run -a timeout -s QUIT -k 30 300 mono "$runner" "$suite.Tests.dll" -noshadow -verbose 2>&1); rc=$?
 		[ "$rc" -ne 124 ] && [ "$rc" -ne 137 ] && break
-		echo "$suite.Tests hung (try $try) in: $(grep -E '\[STARTING\]' <<<"$out" | tail -1)"
+		echo "$suite.Tests hung (try $try) after: $(grep -E '\[(STARTING|FINISHED)\]|EXECUTION SUMMARY' <<<"$out" | tail -1)"
 		grep -E '^"|^ +at (Dordetec|Dranetra|ASCOM|Ascom|InstallerUI)' <<<"$out" | head -60
 		pkill -f "/ascom-tests-" || true
 	done
