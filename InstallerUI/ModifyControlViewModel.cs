@@ -185,8 +185,8 @@ namespace InstallerUI
 
             // Only this one uninstall entry is checked; any other platform release reads as not
             // installed.
-            const string AscomArrangement = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\ASCOM Platform 6.2";
-            using (RegistryKey localMachineKey = Registry.LocalMachine.OpenSubKey(AscomArrangement))
+            const string AscomUninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\ASCOM Platform 6.2";
+            using (RegistryKey localMachineKey = Registry.LocalMachine.OpenSubKey(AscomUninstallKey))
             {
                 if (localMachineKey != null)
                 {

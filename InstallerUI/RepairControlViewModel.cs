@@ -189,10 +189,10 @@ namespace InstallerUI
 
             // Detection looks at one fixed uninstall entry only; any other platform release reads
             // as not installed here.
-            const string AscomArrangement = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\ASCOM Platform 6.2";
+            const string AscomUninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\ASCOM Platform 6.2";
             // OpenSubKey returns null when the key is absent, which is the not-installed branch
             // below.
-            using (RegistryKey localMachineKey = Registry.LocalMachine.OpenSubKey(AscomArrangement))
+            using (RegistryKey localMachineKey = Registry.LocalMachine.OpenSubKey(AscomUninstallKey))
             {
                 if (localMachineKey != null)
                 {
