@@ -1206,9 +1206,9 @@ namespace InstallerUI
         {
             // The combined log is opened for append, so it is created if missing, and each call
             // adds to it, never replaces it.
-            using (Stream srcStream = File.Open(this.logPath, FileMode.Append, FileAccess.Write, FileShare.Write))
+            using (Stream combinedLogStream = File.Open(this.logPath, FileMode.Append, FileAccess.Write, FileShare.Write))
             {
-                StreamWriter sw = new StreamWriter(srcStream, Encoding.UTF8);
+                StreamWriter sw = new StreamWriter(combinedLogStream, Encoding.UTF8);
 
                 foreach (var logVariable in logVariables)
                 {
@@ -1222,9 +1222,9 @@ namespace InstallerUI
                         if (File.Exists(fileName))
                         {
                             // open the file to read
-                            using (Stream dstStream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                            using (Stream packageLogStream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                             {
-                                StreamReader sr = new StreamReader(dstStream, Encoding.UTF8);
+                                StreamReader sr = new StreamReader(packageLogStream, Encoding.UTF8);
 
                                 // Each copied log starts with a "File:" header line and ends with
                                 // a blank line, so the merged file can be split by source.
