@@ -239,10 +239,10 @@ namespace InstallerUI
                 // Detect callbacks arrive on the engine's thread. Downgrade is a bound property,
                 // so it is changed on the UI thread. The |= keeps it true once any related bundle
                 // reports a downgrade.
-                interactionService.RunOnUIThread((System.Action)(() =>
+                interactionService.RunOnUIThread(() =>
                 {
                     this.Downgrade |= (ea.Operation == RelatedOperation.Downgrade);
-                }));
+                });
             };
               bootstrapper.DetectRelatedMsiPackage += (sender, ea) =>
               {
@@ -277,7 +277,7 @@ namespace InstallerUI
                   // apply, this flag chooses between the install and uninstall success pages and
                   // decides whether Launch is offered.
                   this.IsInstallingApp = !this.IsInstalled;
-                  interactionService.RunOnUIThread((System.Action)(() =>
+                  interactionService.RunOnUIThread(() =>
                   {
                       // Setting State raises CanExecuteChanged on the commands, so it has to
                       // happen on the UI thread, like the page loads that follow.
@@ -313,7 +313,7 @@ namespace InstallerUI
                               this.LoadDeinstallationControl();
                           }
                       }
-                  }));
+                  });
               };
               bootstrapper.PlanComplete += (_, ea) =>
               {
@@ -350,12 +350,12 @@ namespace InstallerUI
                   this.CancelEnabled = true;
                   this.ExitEnabled = false;
                   this.BackEnabled = false;
-                  interactionService.RunOnUIThread((System.Action)(() =>
+                  interactionService.RunOnUIThread(() =>
                   {
                       // Uninstall and repair start without ever passing a page that leads to
                       // progress, so the progress page is opened here for every apply.
                       this.LoadProgressControl(); //Open progress control right away for uninstall and repair
-                  }));
+                  });
               };
               bootstrapper.CacheAcquireBegin += (_, ea) =>
               {
@@ -401,7 +401,7 @@ namespace InstallerUI
                   {
                       this.IsFailed = true;
                   }
-                  interactionService.RunOnUIThread((Action)(() =>
+                  interactionService.RunOnUIThread(() =>
                 {
                     // Logs are merged before the pages change so that the error page, View Log and
                     // Send Log all see the full combined file.
@@ -430,7 +430,7 @@ namespace InstallerUI
                         this.SendLogEnabled = true;
                         this.LoadErrorControl();
                     }
-                }));
+                });
                   // Without the full UI nobody can press Exit, so the process is told to close
                   // after the apply. The page update above is only queued to the UI thread and may
                   // not run before this.

@@ -62,7 +62,7 @@ namespace InstallerUI
         /// </summary>
         public IntPtr GetMainWindowHandle()
         {
-            return (IntPtr)this.dispatcher.Invoke((Func<IntPtr>)(() =>
+            return this.dispatcher.Invoke((Func<IntPtr>)(() =>
                 this.MainWindow == null ? IntPtr.Zero : new WindowInteropHelper(this.MainWindow).Handle));
         }
     }
