@@ -108,11 +108,11 @@ namespace InstallerUI
             LogsPath = Path.Combine(GetFolderPath(SpecialFolder.CommonApplicationData), folder);
 
             // Only an exact 1 counts as true. Any other value leaves the checkbox cleared.
-            RemoveLogs = this.engine.NumericVariables["RemoveLogs"] == 1 ? true : false;
+            RemoveLogs = this.engine.NumericVariables["RemoveLogs"] == 1;
             RemoveLogsCommandValue = new DelegateCommand(() => { EngineRemoveLogs(); }, () => { return true; });
             NavigateToLogsCommandValue = new DelegateCommand(() => { NavigateToLogsFolder(); }, () => { return true; });
 
-            RemoveAppData = this.engine.NumericVariables["RemoveAppData"] == 1 ? true : false;
+            RemoveAppData = this.engine.NumericVariables["RemoveAppData"] == 1;
             RemoveAppDataCommandValue = new DelegateCommand(() => { EngineRemoveAppData(); }, () => { return true; });
             NavigateToAppDataCommandValue = new DelegateCommand(() => { NavigateToAppDataFolder(); }, () => { return true; });
         }

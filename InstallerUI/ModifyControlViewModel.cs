@@ -18,9 +18,9 @@ namespace InstallerUI
             DetectAscomVersion();
 
             // Any engine value other than exactly 1 leaves the option unticked.
-            InstallAscom = _engine.NumericVariables["InstallASCOM"] == 1 ? true : false;
-            InstallDocs = _engine.NumericVariables["InstallDOCS"] == 1 ? true : false;
-            InstallShortcuts = _engine.NumericVariables["InstallSHORTCUTS"] == 1 ? true : false;
+            InstallAscom = _engine.NumericVariables["InstallASCOM"] == 1;
+            InstallDocs = _engine.NumericVariables["InstallDOCS"] == 1;
+            InstallShortcuts = _engine.NumericVariables["InstallSHORTCUTS"] == 1;
             // FormatString expands the bracketed variable; the folder is shown as is, without the
             // manufacturer and bundle-name suffix used on the setup screen.
             InstallPath = _engine.FormatString("[InstallFolder]");

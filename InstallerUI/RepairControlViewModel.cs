@@ -19,9 +19,9 @@ namespace InstallerUI
             DetectAscomVersion();
 
             // Any engine value other than exactly 1 leaves the option unticked.
-            InstallAscom = _engine.NumericVariables["InstallASCOM"] == 1 ? true : false;
-            InstallDocs = _engine.NumericVariables["InstallDOCS"] == 1 ? true : false;
-            InstallShortcuts = _engine.NumericVariables["InstallSHORTCUTS"] == 1 ? true : false;
+            InstallAscom = _engine.NumericVariables["InstallASCOM"] == 1;
+            InstallDocs = _engine.NumericVariables["InstallDOCS"] == 1;
+            InstallShortcuts = _engine.NumericVariables["InstallSHORTCUTS"] == 1;
             // FormatString expands the bracketed variable; this view shows the folder as is,
             // without the manufacturer and bundle-name suffix the setup screen adds.
             InstallPath = _engine.FormatString("[InstallFolder]");

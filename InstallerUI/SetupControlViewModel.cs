@@ -32,12 +32,12 @@ namespace InstallerUI
             DetectAscomVersion();
             DetectSteelGoVersion();
 
-            InstallAscom = _engine.NumericVariables["InstallASCOM"] == 1 ? true : false;
-            InstallDocs = _engine.NumericVariables["InstallDOCS"] == 1 ? true : false;
-            InstallShortcuts = _engine.NumericVariables["InstallSHORTCUTS"] == 1 ? true : false;
+            InstallAscom = _engine.NumericVariables["InstallASCOM"] == 1;
+            InstallDocs = _engine.NumericVariables["InstallDOCS"] == 1;
+            InstallShortcuts = _engine.NumericVariables["InstallSHORTCUTS"] == 1;
             // The licence starts accepted only if the engine already holds exactly 1; setting it
             // here also publishes CanProceed.
-            AgreeToLicense = _engine.NumericVariables["AgreeToLicense"] == 1 ? true : false;
+            AgreeToLicense = _engine.NumericVariables["AgreeToLicense"] == 1;
             // The displayed path carries the prefix, while the engine variable keeps the bare base
             // folder.
             InstallPath = Path.Combine(_engine.FormatString("[InstallFolder]"), this._prefix);
