@@ -9,7 +9,7 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Microsoft.Win32;
 using Dordetec.Abot.EventAggregator;
 
-using sfd = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 
 namespace InstallerUI
 {
@@ -222,7 +222,7 @@ namespace InstallerUI
         public void EngineChangeInstallationPath()
         {
             string prevInstallFolder = _engine.StringVariables["InstallFolder"];
-            using sfd.FolderBrowserDialog folderBrowserDialog = new sfd.FolderBrowserDialog();
+            using WinForms.FolderBrowserDialog folderBrowserDialog = new WinForms.FolderBrowserDialog();
             folderBrowserDialog.ShowDialog();
             if (!string.IsNullOrEmpty(folderBrowserDialog.SelectedPath.ToString()))
             {
