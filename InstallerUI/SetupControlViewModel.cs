@@ -224,12 +224,12 @@ namespace InstallerUI
             string prevInstallFolder = _engine.StringVariables["InstallFolder"];
             using WinForms.FolderBrowserDialog folderBrowserDialog = new WinForms.FolderBrowserDialog();
             folderBrowserDialog.ShowDialog();
-            if (!string.IsNullOrEmpty(folderBrowserDialog.SelectedPath.ToString()))
+            if (!string.IsNullOrEmpty(folderBrowserDialog.SelectedPath))
             {
                 // Display gets base plus prefix, e.g. "D:\Apps" becomes "D:\Apps\Acme\Scope"; the
                 // engine keeps "D:\Apps".
-                InstallPath = Path.Combine(folderBrowserDialog.SelectedPath.ToString(), _prefix);
-                _engine.StringVariables["InstallFolder"] = folderBrowserDialog.SelectedPath.ToString();
+                InstallPath = Path.Combine(folderBrowserDialog.SelectedPath, _prefix);
+                _engine.StringVariables["InstallFolder"] = folderBrowserDialog.SelectedPath;
             }
             else
             {
