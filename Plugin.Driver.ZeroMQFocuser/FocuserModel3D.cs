@@ -19,20 +19,17 @@ namespace Plugin.Driver.ZeroMQFocuser
 
             // Get Tubus Children
             Tubus = new Model3DGroup();
-            Model3D model3d = null;
             // 13, 12, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2, 1, 0 
             // 32, 33
             for (int i = 13; i >= 0; i--)
             {
-                model3d = Model.Children[i].Clone();
-                Tubus.Children.Add(model3d);
+                Tubus.Children.Add(Model.Children[i].Clone());
                 Model.Children.RemoveAt(i);
 
             }
             for (var i = 33; i >= 32; i--)
             {
-                model3d = Model.Children[i].Clone();
-                Tubus.Children.Add(model3d);
+                Tubus.Children.Add(Model.Children[i].Clone());
                 Model.Children.RemoveAt(i);
 
             }
