@@ -41,7 +41,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix
         public Length ConvertToLength(int steps)
         {
             // E.g. a 0.5 µm step length and 2000 steps give 1000 µm.
-            return StepLength * (double)steps;
+            return StepLength * steps;
         }
 
         public int ConvertToSteps(Length length)
