@@ -65,8 +65,8 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Mocking
 								var reply = Process(body);
 								// With CRC on, the reply carries the literal "*XX" in place of a
 								// computed checksum.
-								var sendNumberString = useCrc ? "*XX" : String.Empty;
-								var answer = $"$BS {reply}{sendNumberString}\r\n";
+								var checksumSuffix = useCrc ? "*XX" : String.Empty;
+								var answer = $"$BS {reply}{checksumSuffix}\r\n";
 								logger.Verbose($"Sending {answer.TrimEnd()}");
 								var answerBytes = ParsingSession.Encoding.GetBytes(answer);
 								buffer.PushBack(answerBytes);
