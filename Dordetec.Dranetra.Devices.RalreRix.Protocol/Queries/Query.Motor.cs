@@ -1,7 +1,0 @@
-namespace Dordetec.Dranetra.Devices.RalreRix.Protocol.Queries
-{
-    public static partial class Query
-    {
-
-    }
-}
