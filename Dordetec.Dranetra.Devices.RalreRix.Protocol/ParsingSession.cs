@@ -140,7 +140,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Protocol
         /// </summary>
         private static ChecksumCheckResult CheckChecksum(byte[] chunk, out string controlledFragment)
         {
-            const int checksumSplitter = (int) '*';
+            const int checksumSplitter = '*';
 
             var checksumStart = Array.LastIndexOf(chunk, (byte)checksumSplitter);
 
