@@ -12,7 +12,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Data
     public readonly struct Microstepping : IEquatable<Microstepping>
     {
         /// <summary>
-        /// The device's set is not known from the code: powers of two from 1 to 256 stand in for it.
+        /// Powers of two from 1 to 256.
         /// </summary>
         public static IReadOnlyList<int> AllowedValues { get; } =
             Enumerable.Range(0, 9).Select(i => 1 << i).ToList().AsReadOnly();
