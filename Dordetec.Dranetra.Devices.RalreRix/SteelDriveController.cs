@@ -52,7 +52,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix
             this.pwm = new FocuserVariable<PwmLevel>(this, Query.Pid.PwmHandler, inSummary: true);
             this.moveCurrent = new FocuserVariable<PotentiometerSetting>(this, Query.Motor.MoveCurrentHandler);
             this.holdCurrent = new FocuserVariable<PotentiometerSetting>(this, Query.Motor.HoldCurrentHandler);
-            this.rcx = new FocuserVariable<PotentiometerSetting>(this, Query.Motor.RxcHandler);
+            this.rcx = new FocuserVariable<PotentiometerSetting>(this, Query.Motor.RcxHandler);
             this.microstepping = new FocuserVariable<Microstepping>(this, Query.Motor.MicrosteppingHandler);
             this.jogSteps = new FocuserVariable<int>(this, Query.Motor.JogStepsHandler);
             this.singleSteps = new FocuserVariable<int>(this, Query.Motor.SingleStepsHandler);

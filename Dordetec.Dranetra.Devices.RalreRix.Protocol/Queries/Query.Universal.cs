@@ -101,7 +101,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.Protocol.Queries
 
             public static readonly VariableHandler<PotentiometerSetting> HoldCurrentHandler = new VariableHandler<PotentiometerSetting>("CURRENT_HOLD", FormatCurrent, ParseCurrent);
 
-            public static readonly VariableHandler<PotentiometerSetting> RxcHandler = new VariableHandler<PotentiometerSetting>("RCX", FormatCurrent, ParseCurrent);
+            public static readonly VariableHandler<PotentiometerSetting> RcxHandler = new VariableHandler<PotentiometerSetting>("RCX", FormatCurrent, ParseCurrent);
 
             public static readonly VariableHandler<Microstepping> MicrosteppingHandler = new VariableHandler<Microstepping>("MSTEP" , v => v.Value.ToString(CultureInfo.InvariantCulture), ParseMicrostepping);
 
