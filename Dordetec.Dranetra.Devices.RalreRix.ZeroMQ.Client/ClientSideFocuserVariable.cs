@@ -38,8 +38,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
         {
             if (value is T)
             {
-                T x = (T)value;
-                return SetAsync(x);
+                return SetAsync((T)value);
             }
 
             throw new ArgumentException($"Focuser variable {name} cannot be set to value {value}.");

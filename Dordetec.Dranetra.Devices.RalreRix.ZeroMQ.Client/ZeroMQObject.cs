@@ -164,11 +164,11 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Client
 				var update = serializer.Deserialize<IDataSample>(bytes);
 				dataSamples.OnNext(update);
 			}
-			catch (Exception e2)
+			catch (Exception ex)
 			{
 				// Errors are logged rather than thrown, so a bad message does not stop the poller
 				// thread.
-				logger.Error("Update received failed: " + e2.GetFlatFullInfo());
+				logger.Error("Update received failed: " + ex.GetFlatFullInfo());
 			}
 		}
 
