@@ -198,9 +198,9 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 								// The topic is "<hostId>/<sampleName>" and goes in the first
 								// frame, so subscribers can filter by host and by property with a
 								// prefix match.
-								var propertyPublisher = $"{portName.GetHostIdFromPort()}/{sample.Name}";
+								var topic = $"{portName.GetHostIdFromPort()}/{sample.Name}";
 								var sampleSerialized = serializer.Serialize(sample);
-								var message = new MessageBuilder().Add(propertyPublisher).Add(sampleSerialized).GetMessage();
+								var message = new MessageBuilder().Add(topic).Add(sampleSerialized).GetMessage();
 								// The publisher shares the same mutex as the dealer, so only one
 								// socket operation of any kind runs at a time.
 								lock (socketsMutex)
