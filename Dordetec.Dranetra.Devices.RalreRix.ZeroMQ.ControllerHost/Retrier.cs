@@ -57,9 +57,9 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.ControllerHost
 						logger.Verbose($"Retrying");
 						return await Try().ConfigureAwait(false);
 					}
-					catch (Exception e1) when (!token.IsCancellationRequested)
+					catch (Exception retryException) when (!token.IsCancellationRequested)
 					{
-						logger.Warning($"Retry {retry + 1}/{maxRetries} failed: {e1.GetFlatFullInfo("\n")}");
+						logger.Warning($"Retry {retry + 1}/{maxRetries} failed: {retryException.GetFlatFullInfo("\n")}");
 					}
 				}
 
