@@ -520,12 +520,11 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
         private static NetMQMessage RearrangeRpcMessageForHost(NetMQMessage message)
         {
             var n = message.FrameCount;
-            var msg = new MessageBuilder()
+            return new MessageBuilder()
                 .Add(message[n - 2])
                 .Add(message.Take(n - 2))
                 .Add(message[n - 1])
                 .GetMessage();
-            return msg;
         }
 
         private void CheckHostsCondition()
@@ -562,8 +561,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
 
         private void SendFailure(NetMQMessage message, ZmqCommand command, string error)
         {
-            var response = message.CreateFailureReply(command, error, serializer);
-            rpcSendingQueue.OnNext(response);
+            rpcSendingQueue.OnNext(message.CreateFailureReply(command, error, serializer));
         }
 
         private void SendSuccess(NetMQMessage message, ZmqCommand command, object payload = null)
