@@ -59,7 +59,7 @@ namespace Dordetec.Dranetra.Devices.RalreRix.ZeroMQ.Supervisor
 
             public SupervisorService()
             {
-                // The name that 012 ZeroMQObject.BootUpServer starts.
+                // The name that ZeroMQObject.BootUpServer starts.
                 ServiceName = Client.ZeroMQObject.serviceName;
             }
 
