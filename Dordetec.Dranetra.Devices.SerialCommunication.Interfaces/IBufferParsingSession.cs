@@ -2,12 +2,16 @@ using System;
 
 namespace Dordetec.Dranetra.Devices.SerialCommunication.Interfaces
 {
-    /// <summary>
-    /// Covariant in TRec, so a session of a derived result type can stand in for one of its base
-    /// type.
-    /// </summary>
-    public interface IBufferParsingSession<out TRec> : IBufferParsingSession, IDisposable
+    public interface IBufferParsingSession: IDisposable
     {
-        TRec Result { get; }
+        /// <summary>
+        /// ProcessEndOfData lets a session finish or give up when no more bytes will come.
+        /// </summary>
+        void ProcessNewData();
+        void ProcessEndOfData();
+        bool HasResult { get; }
+        object Result { get; }
+        bool LogOutcoming { get; }
+        bool LogIncoming { get; }
     }
 }

@@ -2,12 +2,13 @@ using System;
 
 namespace Dordetec.Dranetra.Devices.SerialCommunication.Interfaces
 {
-    /// <summary>
-    /// Same covariance rule as the buffer session: a session of a derived result can be used as one
-    /// of a base result.
-    /// </summary>
-    public interface IParsingSession<out TRec>: IParsingSession, IDisposable 
+    public interface IParsingSession : IDisposable
     {
-        TRec Result { get; }
+        /// <summary>
+        /// Called each time new bytes arrive; it should stop once IsParsingCompleted is true.
+        /// </summary>
+        void ParseChunk();
+        bool IsParsingCompleted { get; }
+        object Result { get; }
     }
 }
