@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using IStream = System.IO.Stream;
+using System.IO;
 
 using Dordetec.Dranetra.Devices.SerialCommunication.Interfaces;
 using Dordetec.Logging.Interfaces;
@@ -17,7 +17,7 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
         private readonly ILogger logger;
         private readonly SerialPortConfig config;
         private ConfiguredSerialPort port;
-        private IStream stream;
+        private Stream stream;
         private bool disposed;
 
         public SerialPortStreamProvider(ILogger logger, SerialPortConfig config)
@@ -26,7 +26,7 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
             this.config = config;
         }
 
-        public Task<IStream> AcquireAsync(CancellationToken token)
+        public Task<Stream> AcquireAsync(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
 
@@ -60,7 +60,7 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
             return Task.FromResult(stream);
         }
 
-        public Task ReleaseAsync(IStream stream, CancellationToken token)
+        public Task ReleaseAsync(Stream stream, CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
 

@@ -3,7 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using IStream = System.IO.Stream;
+using System.IO;
 
 using Dordetec.Dranetra.Devices.SerialCommunication.Interfaces;
 
@@ -16,7 +16,7 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
     public class SocketStreamProvider : IStreamProvider, IDisposable
     {
         private readonly EndPoint endpoint;    
-        private IStream stream;        
+        private Stream stream;        
         private bool disposed;
 
         public SocketStreamProvider(EndPoint endpoint)
@@ -25,7 +25,7 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
         }
         
 
-        public async Task<IStream> AcquireAsync(CancellationToken token)
+        public async Task<Stream> AcquireAsync(CancellationToken token)
         {
             if (this.stream != null)
             {
@@ -53,7 +53,7 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
             return this.stream;
         }
 
-        public Task ReleaseAsync(IStream stream, CancellationToken token)
+        public Task ReleaseAsync(Stream stream, CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
 

@@ -167,7 +167,6 @@ namespace Dordetec.Dranetra.Devices.SerialCommunication
                     signal.Dispose();
                     throw new ObjectDisposedException(nameof(Throttler<TTrans, TRec>));
                 }
-                return;
             });
 
             try {
