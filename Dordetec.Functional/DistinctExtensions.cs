@@ -30,10 +30,10 @@ namespace Dordetec.Functional
 					{
 						// Retained items older than retentionSpan relative to the current item are
 						// removed first.
-						var expiredValues = acc.Item1.DequeueWhile(t => item.Timestamp - t.Timestamp > retentionSpan);
+						var unexpiredValues = acc.Item1.DequeueWhile(t => item.Timestamp - t.Timestamp > retentionSpan);
 
-						var kept = expiredValues.Enqueue(item);
-						if (expiredValues.EnumerateWithoutOrder().Select(t => t.Value).Contains(item.Value, comparer))
+						var kept = unexpiredValues.Enqueue(item);
+						if (unexpiredValues.EnumerateWithoutOrder().Select(t => t.Value).Contains(item.Value, comparer))
 							return Tuple.Create(kept, Option.Some(item.Value));
 
 						return Tuple.Create(kept, Option<T>.None);

@@ -44,7 +44,7 @@ namespace Dordetec.Functional
                 Assert.GreaterOrEqual(count_, 0, nameof(count));   
                 // For example, with 5 elements and start 2, count 3 yields indices 2, 3 and 4,
                 // while count 4 throws.
-                if ((start + (count_)) > list.Count)
+                if (start + count_ > list.Count)
                 {
                     throw new ArgumentOutOfRangeException(
                         nameof(count), count,
