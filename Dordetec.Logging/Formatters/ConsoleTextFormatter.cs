@@ -17,7 +17,7 @@ namespace Dordetec.Logging.Formatters
         /// Leading sender segments to drop from the sender header, read once from the
         /// configuration.
         /// </summary>
-        private readonly List<string> headers;
+        private readonly List<string> trimmedSenderHeaders;
         
         readonly ConsoleSinkConfig config;
         readonly System.Diagnostics.Tracing.EventLevel verbosityThreshold;
@@ -28,7 +28,7 @@ namespace Dordetec.Logging.Formatters
             // Converted once here so that each event only needs an enum comparison.
             verbosityThreshold = config.VerbosityThreshold.ToEnterpriseLevel();
 
-            headers = config.TrimmedSenderHeaders.Cast<string>().ToList();
+            trimmedSenderHeaders = config.TrimmedSenderHeaders.Cast<string>().ToList();
         }
 
         /// <summary>
@@ -46,10 +46,8 @@ namespace Dordetec.Logging.Formatters
             if (verbosityThreshold < level)
                 return;
 
-            // assert it is a ReadOnlyCollection:
-            var payload = new EventPayload((System.Collections.ObjectModel.ReadOnlyCollection<object>)eventEntry.Payload);
+            var payload = new EventPayload(eventEntry.Payload);
 
-            // This local list hides the field of the same name. Trim still reads the field.
             var headers = new List<string>();
 
             if (config.IncludeTimestamp)
@@ -82,7 +80,7 @@ namespace Dordetec.Logging.Formatters
         {
             var splitted = sender.Split('.');
 
-            return string.Join(".", splitted.SkipWhile(s => headers.Contains(s)));
+            return string.Join(".", splitted.SkipWhile(s => trimmedSenderHeaders.Contains(s)));
         }
     }
 
