@@ -100,7 +100,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             ChangeTemperatureCompensationSource = ReactiveCommand.Create(() => { }, stateChange);
             // The period must be strictly positive; it is sent as whole seconds, so 1.9 s becomes
             // 1.
-            ChangeTemperatureCompensationPeriod = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.UserTemperatureCompensationPeriod).Select(x => x > (TimeSpan.Zero)));
+            ChangeTemperatureCompensationPeriod = ReactiveCommand.Create(() => { }, this.WhenAnyValue(x => x.UserTemperatureCompensationPeriod).Select(x => x > TimeSpan.Zero));
             // Unlike the other change commands, the factor command has no guard and can run while
             // disconnected; the device call then decides the outcome.
             ChangeTemperatureCompensationFactor = ReactiveCommand.Create(() => { });
@@ -150,7 +150,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     }
                     catch (Exception e)
                     {
-                        ConnectResponse = e.  Message;
+                        ConnectResponse = e.Message;
                         ModernDialog.ShowMessage(e.Message, "Error Connect", MessageBoxButton.OK);
 
                     };
@@ -166,7 +166,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     }
                     catch (Exception e)
                     {
-                        ConnectResponse = e.  Message;
+                        ConnectResponse = e.Message;
                         ModernDialog.ShowMessage(e.Message, "Error Disonnect", MessageBoxButton.OK);
 
                     };
@@ -180,7 +180,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     }
                     catch (Exception e)
                     {
-                        ConnectResponse = e.  Message;
+                        ConnectResponse = e.Message;
                         ModernDialog.ShowMessage(e.Message, "Error reset save state!", MessageBoxButton.OK);
 
                     };
@@ -190,12 +190,12 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await PerformResetMoveToZero();
+                        await PerformMoveToAsync();
                     }
                     catch (Exception e)
                     {
                         ConnectResponse = e.Message;
-                        ModernDialog.ShowMessage(e.  Message, "Error while move", MessageBoxButton.OK);
+                        ModernDialog.ShowMessage(e.Message, "Error while move", MessageBoxButton.OK);
 
                     }
                     await TryUpdateStates();
@@ -288,7 +288,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                         // its own overlay.
                         this.BookmarkDialog.Take(1).Subscribe(__ =>
                         {
-                            var ani = new DoubleAnimation() { From = 1, To = (0), Duration = TimeSpan.FromMilliseconds(256) };
+                            var ani = new DoubleAnimation() { From = 1, To = 0, Duration = TimeSpan.FromMilliseconds(256) };
                             // Both elements are removed only after the fade-out finishes, so the
                             // fade stays visible.
                             ani.Completed += new EventHandler((___, ____) =>
@@ -346,8 +346,8 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     }
                     catch (Exception e)
                     {
-                        ConnectResponse = e  .Message;
-                        ModernDialog.ShowMessage(e.  Message, "Things went wrong!", MessageBoxButton.OK);
+                        ConnectResponse = e.Message;
+                        ModernDialog.ShowMessage(e.Message, "Things went wrong!", MessageBoxButton.OK);
 
                     }
                 }),
@@ -360,7 +360,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     catch (Exception e)
                     {
                         ConnectResponse = e.Message;
-                        ModernDialog.ShowMessage(e.  Message, "Things went wrong!", MessageBoxButton.OK);
+                        ModernDialog.ShowMessage(e.Message, "Things went wrong!", MessageBoxButton.OK);
 
                     }
                     await TryUpdateStates();
@@ -379,8 +379,8 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                         var pos = Position * StepSize;
                         // The text description is built from the raw position in steps, not from
                         // the converted value.
-                        var descripiton = GetStepsString(Position);  
-                        this.PositionBookmarks.Add(new BookmarkViewModel(pos,descripiton));
+                        var description = GetStepsString(Position);  
+                        this.PositionBookmarks.Add(new BookmarkViewModel(pos,description));
 
                     }
                     catch (Exception e)
@@ -432,7 +432,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 {
                     try
                     {
-                        await PerformToggleDivergedPidAsync();
+                        await PerformTogglePidAsync();
                     }
                     catch 
                     {
@@ -448,7 +448,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     }
                     catch (Exception e)
                     {
-                        ConnectResponse = e.  Message;
+                        ConnectResponse = e.Message;
                         ModernDialog.ShowMessage(e.Message, "Error!", MessageBoxButton.OK);
 
                     }
@@ -677,7 +677,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                     catch (Exception e)
                     {
                         ConnectResponse = e.Message;
-                        ModernDialog.ShowMessage(e.  Message, "Error!", MessageBoxButton.OK);
+                        ModernDialog.ShowMessage(e.Message, "Error!", MessageBoxButton.OK);
 
                     }
                     await TryUpdateStates();
@@ -745,7 +745,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 
                      catch (Exception e)
                      {
-                         ConnectResponse = e.  Message;
+                         ConnectResponse = e.Message;
                          ModernDialog.ShowMessage(e.Message, "Error reset to Factory Default!", MessageBoxButton.OK);
 
                      };
@@ -813,7 +813,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                      }
                      catch (Exception e)
                      {
-                         ConnectResponse = e.  Message;
+                         ConnectResponse = e.Message;
                          ModernDialog.ShowMessage(e.Message, "Error importing!", MessageBoxButton.OK);
 
                      };

@@ -62,7 +62,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         /// IsMillimeteters.
         /// </summary>
         [NotNull]
-        private Task PerformResetMoveToZero()
+        private Task PerformMoveToAsync()
         {
             if (IsMillimeteters)
             {
@@ -160,7 +160,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
         }
 
         [NotNull]
-        private Task PerformToggleDivergedPidAsync()
+        private Task PerformTogglePidAsync()
         {
             return ExecuteFocuserCommandAsync(
                 f => f.PidEnabled.SetAsync(userPidEnabled),

@@ -11,9 +11,9 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
     public partial class FocuserViewModel : ReactiveObject, IDisposable
     {
         /// <summary>
-        /// The subscribe to focuser value changed.
+        /// Saves the settings once they have stopped changing for a few seconds.
         /// </summary>
-        private void SubscribeToFocuserValueChanged(Settings settings)
+        private void SubscribeToSettingsChanges(Settings settings)
         {
             // Wraps the settings' PropertyChanged event so that adding and removing the handler follows the
             // subscription; each raise becomes one notification carrying its sender and EventArgs.
