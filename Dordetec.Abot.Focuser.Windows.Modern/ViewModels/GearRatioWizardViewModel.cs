@@ -27,7 +27,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
 
         private int upperSteps;
 
-        private double stepSizeInMicrons;
+        private double stepSizeInMillimeters;
 
         private double length;
 
@@ -77,7 +77,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             {
                 // The field holds millimetres per step and is converted here, so 0.002 mm shows as
                 // 2 microns.
-                return global::Dranetra.Data.Length.FromMillimeters(this.stepSizeInMicrons).Microns;
+                return global::Dranetra.Data.Length.FromMillimeters(this.stepSizeInMillimeters).Microns;
             }
         }
 
@@ -94,13 +94,13 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
                 // Length is in millimetres, so this is millimetres per step. The step difference
                 // is an int, but the division is done in double, so equal step counts give
                 // Infinity or NaN instead of throwing. Example: 2 mm over 1000 steps gives 0.002.
-                var value2 = value / (this.UpperSteps - this.LowerSteps);
+                var millimetersPerStep = value / (this.UpperSteps - this.LowerSteps);
 
 
                 // Finishing is allowed only for a finite, positive step size. A reversed step
                 // order or a zero or negative length blocks it.
-                this.RaiseAndSetIfChanged(ref this.canFinish, !double.IsNaN(value2) && !double.IsInfinity(value2) && value2 > 0, nameof(this.CanFinish));
-                this.RaiseAndSetIfChanged(ref this.stepSizeInMicrons, value2, nameof(this.StepSizeInMicrons));
+                this.RaiseAndSetIfChanged(ref this.canFinish, !double.IsNaN(millimetersPerStep) && !double.IsInfinity(millimetersPerStep) && millimetersPerStep > 0, nameof(this.CanFinish));
+                this.RaiseAndSetIfChanged(ref this.stepSizeInMillimeters, millimetersPerStep, nameof(this.StepSizeInMicrons));
                 this.RaiseAndSetIfChanged(ref this.length, value);
             }
         }
