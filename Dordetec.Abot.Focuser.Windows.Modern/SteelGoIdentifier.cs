@@ -56,9 +56,7 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
 
                     port.Write("$BS INFO*0F\r\n");
 
-                    var result = await infoCommand.ConfigureAwait(false);
-
-                    return result;
+                    return await infoCommand.ConfigureAwait(false);
                 }
             }
             catch

@@ -74,20 +74,16 @@ namespace Dordetec.Abot.Focuser.Windows.Modern.ViewModels
             if (this.focuserViewModel.IsConnected)
             {
                 // Disconnect before changing port
-                var disconnect = this.focuserViewModel.Disconnect.Execute();
-
-                await disconnect;
+                await this.focuserViewModel.Disconnect.Execute();
 
                 // May need to wait for disconnection to complete
-                var isDisconnected = await this.focuserViewModel.WhenAnyValue(vm => vm.IsConnected)
+                await this.focuserViewModel.WhenAnyValue(vm => vm.IsConnected)
                     .FirstAsync(isConnected => !isConnected);
             }
 
             this.Settings.Port = this.CandidatePortName;
             
-            var connect = this.focuserViewModel.Connect.Execute();
-
-            await connect;
+            await this.focuserViewModel.Connect.Execute();
 
             // Check if actually connected
             await this.focuserViewModel.WhenAnyValue(vm => vm.IsConnected)
