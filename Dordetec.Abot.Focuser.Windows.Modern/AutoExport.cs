@@ -79,9 +79,9 @@ namespace Dordetec.Abot.Focuser.Windows.Modern
             // DateTimeOffset, so the first item always passes.
             return source
                 .Timestamp()
-                .Scan((Item1: default(Timestamped<T>), Item2: false), (acc, item) => item.Timestamp - acc.Item1.Timestamp > debouncePeriod ? (item, true) : (acc.Item1, false))
-                .Where(acc => acc.Item2)
-                .Select(acc => acc.Item1.Value);
+                .Scan((Last: default(Timestamped<T>), IsNew: false), (acc, item) => item.Timestamp - acc.Last.Timestamp > debouncePeriod ? (item, true) : (acc.Last, false))
+                .Where(acc => acc.IsNew)
+                .Select(acc => acc.Last.Value);
         }
     }
 }
