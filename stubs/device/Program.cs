@@ -1,6 +1,6 @@
 // Stands in for the focuser device on a serial line. It opens a serial device file (one end of a
 // pty pair made by socat), echoes each request line as the device does, and writes the answer
-// that 010's simulated device (MockCommunicator) gives for it.
+// that the project's simulated device (MockCommunicator) gives for it.
 using System;
 using System.Collections.Generic;
 using System.IO;

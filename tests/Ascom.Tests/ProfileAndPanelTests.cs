@@ -14,7 +14,7 @@ using Xunit;
 namespace Ascom.Tests
 {
     /// <summary>
-    /// Registration, the setup dialog and the test panel (003). They share the Supervisor collection,
+    /// Registration, the setup dialog and the test panel. They share the Supervisor collection,
     /// whose fixture also gives the Profile stand-in its own folder. Run under xvfb-run for the dialog.
     /// </summary>
     [Collection("Supervisor")]

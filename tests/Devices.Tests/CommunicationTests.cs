@@ -219,7 +219,7 @@ namespace Devices.Tests
                 var read = 0;
                 while (read < 4) read += stream.Read(buffer, read, buffer.Length - read);
                 Assert.Equal("pong", Encoding.ASCII.GetString(buffer, 0, 4));
-                // 013's StreamCommunicator reads synchronously: a silent line must time out
+                // The Host's StreamCommunicator reads synchronously: a silent line must time out
                 var silent = Task.Run(() => stream.Read(buffer, 0, buffer.Length));
                 Assert.Same(silent, await Task.WhenAny(silent, Task.Delay(Bound)));
                 await Assert.ThrowsAsync<TimeoutException>(() => silent);
@@ -229,7 +229,7 @@ namespace Devices.Tests
                 await provider.ReleaseAsync(stream, CancellationToken.None);
                 Assert.False(stream.CanRead);
 
-                // 013 disposes the stream instead of releasing it; the port can be opened again
+                // The Host disposes the stream instead of releasing it; the port can be opened again
                 var again = await provider.AcquireAsync(CancellationToken.None);
                 again.Dispose();
                 var third = await provider.AcquireAsync(CancellationToken.None);

@@ -10,7 +10,7 @@ using Xunit;
 namespace ZeroMQ.Tests
 {
     /// <summary>
-    /// What travels between client, Supervisor and Host goes through 014's JsonSerializer.
+    /// What travels between client, Supervisor and Host goes through the ZeroMQ.Data JsonSerializer.
     /// </summary>
     public class JsonRoundTripTests
     {

@@ -19,7 +19,7 @@ using Xunit;
 namespace ZeroMQ.Tests
 {
     /// <summary>
-    /// End to end through the built Supervisor and Host processes and the 012 client.
+    /// End to end through the built Supervisor and Host processes and the ZeroMQ client.
     /// </summary>
     public class SupervisorTests
     {

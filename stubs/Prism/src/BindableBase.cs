@@ -1,5 +1,5 @@
 // Stands in for Prism 5's Microsoft.Practices.Prism.Mvvm.BindableBase (not served by any registry):
-// only the members the installer UI (006) calls.
+// only the members the installer UI calls.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
